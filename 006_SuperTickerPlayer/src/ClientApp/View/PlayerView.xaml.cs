@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Media;
+using System.ComponentModel;
+
+
+namespace SuperTicker.Player.ClientApp.View
+{
+    /// <summary>
+    /// Interaction logic for PlayerView.xaml
+    /// </summary>
+    public partial class PlayerView
+    {
+        public PlayerView()
+        {
+            InitializeComponent();
+
+            // The background is transparent only at run time, so the designer still shows the
+            // view.
+            if (!DesignerProperties.GetIsInDesignMode(this))
+            {
+                Background = Brushes.Transparent;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DorvoDor.PlayerServer.Core.TopicQuery
+{
+    /// <summary>
+    /// Unset values default to StringFormat, the zero member; reordering changes that.
+    /// </summary>
+    public enum ValueFormat
+    {
+        StringFormat,
+        DateFormat,
+        NumberFormat,
+        BooleanFormat,
+    }
+}

@@ -1,0 +1,13 @@
+namespace DorvoDor.PlayerServer.Core
+{
+    /// <summary>
+    /// Represents the possible data value types in a CTE database.
+    /// </summary>
+    public enum ValueFormat
+    {
+        StringFormat,
+        DateFormat,
+        NumberFormat,
+        BooleanFormat
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using NormeVex.SqlDataTools;
+using NormeVex.SqlDataTools.DataParams;
+
+namespace SuperTicker.PlayerServer.Core
+{
+	class ClosingGroupHandler : ClosingHandler
+	{
+		public ClosingGroupHandler(InstanceData instance) : base(instance)
+		{
+		}
+
+		protected override string GetTopicBroadcastNameCommand(DataInstance db)
+		{
+			// The subtopic ID is a row ID in closing_institution_type here, while the handler
+			// query below filters groups by the same parameter.
+			return @"SELECT SQL_CALC_FOUND_ROWS T.broadcastName as broadcastName
+										FROM closing_institution_type T
+										WHERE T.ID=@subtopicId";
+		}
+
+		protected override Tuple<string, object>[] GetTopicBroadcastNameParameters(long subtopicId)
+		{
+			return new[]
+			{
+				new Tuple<string, object>("@subtopicId", subtopicId),
+			};
+		}
+
+		protected override string GetHandlerCommand(InternalContentRequest contentRequest, DataInstance db)
+		{
+			return $@"SELECT SQL_CALC_FOUND_ROWS {C}.ID, {C}.name, S.name as status, T.broadcastName as institutionType, G.broadcastName as subtopic
+										FROM closing_institution {C}
+										LEFT JOIN closing_group G ON G.ID={C}.groupID
+										LEFT JOIN closing_status S ON S.ID={C}.statusID
+										LEFT JOIN closing_institution_type T ON {C}.typeID=T.ID
+										WHERE G.ID=@subtopicId
+										AND {C}.output";
+		}
+	}
+}

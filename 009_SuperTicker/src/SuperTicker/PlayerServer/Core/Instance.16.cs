@@ -1,0 +1,8 @@
+using System;
+
+namespace SuperTicker.PlayerServer.Core
+{
+    public partial class Instance : IDisposable
+    {
+    }
+}
