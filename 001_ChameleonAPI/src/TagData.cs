@@ -14,7 +14,9 @@ namespace Chameleon.API
         [EnumMember]
         Graphic,
         [EnumMember]
-        Material
+        Material,
+        [EnumMember]
+        ResourceTag
     }
 
     [DataContract]

@@ -1,4 +1,4 @@
-using MineRia;
+using BLSoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
@@ -83,7 +83,7 @@ namespace SuperTicker.PlayerClient
         {
             try
             {
-                ErrorLog.Log(ErrorLogType.Informational, $"GET {uri}");
+                ErrorLog.Log(ErrorLogType.Info, $"GET {uri}");
                 WebRequest webRequest = WebRequest.Create(uri);
 
                 if (userName != null || password != null)
@@ -107,7 +107,7 @@ namespace SuperTicker.PlayerClient
         {
             try
             {
-                ErrorLog.Log(ErrorLogType.Informational, $"POST {uri}");
+                ErrorLog.Log(ErrorLogType.Info, $"POST {uri}");
                 WebRequest webRequest = WebRequest.Create(uri);
 
                 // Method is set only when there is a body, so an empty body sends the request with
@@ -179,7 +179,7 @@ namespace SuperTicker.PlayerClient
             {
                 // Any read failure is logged and null is returned, so callers get null for both
                 // failed downloads and unhandled content types.
-                ErrorLog.Log(ErrorLogType.GridStatus, $"Unable to download image from {response.ResponseUri}: {ex.Message}");
+                ErrorLog.Log(ErrorLogType.NetworkNotice, $"Unable to download image from {response.ResponseUri}: {ex.Message}");
                 return null;
             }
         }

@@ -3,7 +3,7 @@ namespace SuperTicker.PlayerClient
     using SuperTicker.ClientAPI;
     using SuperTicker.RossClient;
     using NormeVex;
-    using MineRia;
+    using BLSoft;
     using System;
     using System.Threading;
     using System.ComponentModel.Composition;
@@ -82,7 +82,7 @@ namespace SuperTicker.PlayerClient
         /// </summary>
         private void CheckShow(WaitHandle abortEvent, bool wait)
         {
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.CheckShow");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.CheckShow");
             // Shares the lock with ApplyShow, so a polled show and an applied show are never set
             // on the player at the same time.
             lock (checkShowsLock)
@@ -116,7 +116,7 @@ namespace SuperTicker.PlayerClient
 
         public void ResetRundown()
         {
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.ResetRundown");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.ResetRundown");
 
             if (playerImpl != null)
             {
@@ -137,7 +137,7 @@ namespace SuperTicker.PlayerClient
                 {
                     CheckShows = false;
 
-                    ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.ApplyShow");
+                    ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.ApplyShow");
 
                     if (playerImpl != null)
                     {
@@ -169,7 +169,7 @@ namespace SuperTicker.PlayerClient
         /// </summary>
         public void PreloadShow(long showId)
         {
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.PreloadShow");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.PreloadShow");
 
             if (playerImpl != null)
             {
@@ -190,7 +190,7 @@ namespace SuperTicker.PlayerClient
         /// </summary>
         public Show LoadShow(long showId)
         {
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.LoadShow");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.LoadShow");
             if (playerImpl != null)
             {
                 var settings = ReadSettings();
@@ -215,7 +215,7 @@ namespace SuperTicker.PlayerClient
 
         public void Start()
         {
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.Start");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.Start");
             cancelToken = new CancellationTokenSource();
 
             // Init our composition container to load plugins
@@ -231,10 +231,10 @@ namespace SuperTicker.PlayerClient
             }
 
             // Start our render engine
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.Start - ReadSettings");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.Start - ReadSettings");
             IGraphicSettings settings = ReadSettings();
 
-            ErrorLog.Log(ErrorLogType.DEBUG, "GraphicEngine.Start - loading render engines ...");
+            ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.Start - loading render engines ...");
             var temp = this.engines;
             if (temp != null)
             {
@@ -245,14 +245,14 @@ namespace SuperTicker.PlayerClient
                     bool engineStarted = engine.Value.Initialize(this.DataAccess);
                     if (engineStarted)
                     {
-                        ErrorLog.Log(ErrorLogType.INFO, $"Found engine: {engine.Value.Name}");
+                        ErrorLog.Log(ErrorLogType.Info, $"Found engine: {engine.Value.Name}");
                         playerImpl = new PlayerControl(this.DataAccess, engine.Value);
                         engine.Value.OnGpi += Engine_OnGpi;
                         break;
                     }
                     else
                     {
-                        ErrorLog.Log(ErrorLogType.WARNING, $"Engine could not be started: {engine.Value.Name}");
+                        ErrorLog.Log(ErrorLogType.Warning, $"Engine could not be started: {engine.Value.Name}");
                     }
                 }
 
@@ -261,7 +261,7 @@ namespace SuperTicker.PlayerClient
             }
             else
             {
-                ErrorLog.Log(ErrorLogType.WARNING, "Rendering engines not found!");
+                ErrorLog.Log(ErrorLogType.Warning, "Rendering engines not found!");
             }
 
             if (settings.AlwaysOnline)

@@ -3,7 +3,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using MineRia;
+using BLSoft;
 
 namespace SuperTicker.Player.Common.ViewModel
 {

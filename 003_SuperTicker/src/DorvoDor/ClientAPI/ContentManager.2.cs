@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace DorvoDor.ClientAPI
+namespace SuperTicker.ClientAPI
 {
     public static partial class ContentManager
     {

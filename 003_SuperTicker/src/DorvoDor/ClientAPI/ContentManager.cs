@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DorvoDor.ClientAPI
+namespace SuperTicker.ClientAPI
 {
     public static partial class ContentManager
     {

@@ -1,9 +1,9 @@
 using Nancy;
-using DorvoDor.PlayerServer.Core;
-using DorvoDor.PlayerServer.Models;
+using SuperTicker.PlayerServer.Core;
+using SuperTicker.PlayerServer.Models;
 using System;
 
-namespace DorvoDor.PlayerServer
+namespace SuperTicker.PlayerServer
 {
     public class WebModule : NancyModule
     {

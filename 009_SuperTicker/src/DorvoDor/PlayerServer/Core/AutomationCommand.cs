@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     public enum AutomationCommand
     {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Xml.Serialization;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Describes a shortcut to an Automation Command, triggered by a hotkey combination or GPI.

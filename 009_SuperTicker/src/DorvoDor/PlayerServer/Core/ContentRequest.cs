@@ -5,7 +5,7 @@ using Nancy.Helpers;
 using Nancy;
 using NormeVex;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     public class ContentRequest
     {

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using DM = NormeVex;
 using DMUA = NormeVex.Automation;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// The primary object used as configuration for a player instance.

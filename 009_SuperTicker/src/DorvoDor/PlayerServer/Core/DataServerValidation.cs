@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents the Validation state of a resource retrieved from a data server.

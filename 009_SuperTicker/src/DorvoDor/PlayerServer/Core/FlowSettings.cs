@@ -2,7 +2,7 @@ using System.Text;
 using System.ServiceModel.Configuration;
 using System.Xml.Serialization;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Settings for the Flow Data Connection

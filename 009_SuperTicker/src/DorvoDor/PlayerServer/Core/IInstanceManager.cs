@@ -1,6 +1,6 @@
 using Nancy;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents a class capable of retrieving an Instance object representing multiple hosts.

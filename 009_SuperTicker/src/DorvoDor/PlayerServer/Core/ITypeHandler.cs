@@ -2,7 +2,7 @@ using Nancy;
 using NormeVex.SqlDataTools;
 using System.Linq;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents a type handler that is capable of own data source management.

@@ -3,7 +3,7 @@ using NormeVex;
 using NormeVex.SqlDataTools;
 using System;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {    
 	public partial class Instance : IDisposable
 	{

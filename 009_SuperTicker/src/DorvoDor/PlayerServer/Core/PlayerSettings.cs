@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Settings for a Core Player instance

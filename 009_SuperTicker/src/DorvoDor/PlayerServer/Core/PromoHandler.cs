@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DorvoDor.PlayerServer.Core {
+namespace SuperTicker.PlayerServer.Core {
 	class PromoHandler : BaseHandler {
 		public PromoHandler(InstanceData instance) : base(instance) { }
 

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents the scheduler subsystem within a configured PlayerServer instance.

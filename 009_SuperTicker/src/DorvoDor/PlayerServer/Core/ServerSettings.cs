@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents configuration settings for a Server instance.

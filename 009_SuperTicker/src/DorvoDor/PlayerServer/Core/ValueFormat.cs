@@ -1,4 +1,4 @@
-namespace DorvoDor.PlayerServer.Core
+namespace SuperTicker.PlayerServer.Core
 {
     /// <summary>
     /// Represents the possible data value types in a CTE database.

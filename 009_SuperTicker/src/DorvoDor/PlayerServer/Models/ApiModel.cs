@@ -1,4 +1,4 @@
-namespace DorvoDor.PlayerServer.Models
+namespace SuperTicker.PlayerServer.Models
 {
 	public class ApiModel
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 
-using MineRia;
+using BLSoft;
 using NormeVex;
 using NormeVex.SqlDataTools;
 

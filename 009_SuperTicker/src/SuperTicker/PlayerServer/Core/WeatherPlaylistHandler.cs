@@ -1,4 +1,4 @@
-using MineRia;
+using BLSoft;
 using NormeVex;
 using NormeVex.SqlDataTools;
 using System;

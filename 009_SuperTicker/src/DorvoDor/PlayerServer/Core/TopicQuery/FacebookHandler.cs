@@ -4,7 +4,7 @@ using NormeVex.SqlDataTools;
 using System;
 using System.Collections.Generic;
 
-namespace DorvoDor.PlayerServer.Core.TopicQuery
+namespace SuperTicker.PlayerServer.Core.TopicQuery
 {
     class FacebookHandler : BaseHandler
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace DorvoDor.PlayerServer.Core.TopicQuery
+namespace SuperTicker.PlayerServer.Core.TopicQuery
 {
 	internal class TwitterPlaylistHandler : TwitterHandler
 	{

@@ -1,4 +1,4 @@
-namespace DorvoDor.PlayerServer.Core.TopicQuery
+namespace SuperTicker.PlayerServer.Core.TopicQuery
 {
     /// <summary>
     /// Unset values default to StringFormat, the zero member; reordering changes that.

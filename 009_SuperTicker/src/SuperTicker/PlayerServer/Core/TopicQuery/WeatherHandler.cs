@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using NormeVex;
 using NormeVex.SqlDataTools;
-using MineRia;
+using BLSoft;
 using Nancy;
 using Newtonsoft.Json;
 
