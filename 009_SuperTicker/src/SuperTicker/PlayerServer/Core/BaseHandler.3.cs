@@ -7,9 +7,6 @@ using NormeVex.SqlDataTools;
 using Microsoft.CSharp.RuntimeBinder;
 
 using Nancy.Extensions;
-
-using SuperTicker.PlayerServer.Core.Models;
-
 namespace SuperTicker.PlayerServer.Core
 {
 	abstract partial class BaseHandler : ITypeHandler
@@ -45,7 +42,7 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected dynamic GetMedia(Nancy.Request request, DataInstance db, long? mediaId, long setId, string clientPathAlternate, List<string> assetList)
 		{
-			dynamic ret = GetMedia(request, db, mediaId);
+			dynamic ret = GetMedia(request, db, mediaId, null);
 			string projectPath = GetProjectPathFromRundown(db, setId);
 			// With no media record but an alternate given, build a record from the alternate
 			// alone. With neither, the result stays null and no asset is added.

@@ -83,7 +83,7 @@ namespace SuperTicker.PlayerServer.Core {
 
         protected dynamic GetDynamicFields(Request request, DataInstance db, string tagTable, string referenceField, long recordId, long? setId = null) {
             dynamic result = new CustomDynamic();
-            this.GetDynamicFields(request, result, db, tagTable, referenceField, recordId, setId);
+            this.GetDynamicFields(result, request, db, tagTable, referenceField, recordId, setId);
             return result;
         }
     }

@@ -1,9 +1,6 @@
 namespace SuperTicker.PlayerServer.Core
 {
     #region Namespaces
-
-    using global::SuperTicker.PlayerServer.Properties;
-    using global::SuperTicker.PlayerServer.Utils;
     using Nancy;
     using Nancy.Helpers;
     using NormeVex;

@@ -7,8 +7,6 @@ using NormeVex;
 using NormeVex.SqlDataTools;
 using MySql.Data.MySqlClient;
 using Nancy;
-using SuperTicker.CommonTypes.ProcessSchedule;
-
 namespace SuperTicker.PlayerServer.Core
 {
     internal abstract partial class BaseHandler : ITypeHandler
@@ -233,7 +231,7 @@ namespace SuperTicker.PlayerServer.Core
             // The reader offset comes from the record index, and rows are shaped by Process using
             // the context built above. CustomizeContext runs before the command is built, so
             // subclasses can add context fields first.
-            IEnumerable<dynamic> content = db.Query<IEnumerable<dynamic>>(command, GetParameters(contentRequest), contentRequest.Record.Index, Process, context);
+            IEnumerable<dynamic> content = db.Query<IEnumerable<dynamic>>(command, GetParameters(contentRequest), contentRequest.Record.Index, Process, (object)context);
 
             contentRequest.SetResult(content);
 
@@ -280,7 +278,7 @@ namespace SuperTicker.PlayerServer.Core
                 return null;
             }
 
-            foreach (var content in internalRequest.Result.Content)
+            foreach (dynamic content in internalRequest.Result.Content)
             {
                 // Each item is stamped with the playlist's topic name so that merged content keeps
                 // its source.

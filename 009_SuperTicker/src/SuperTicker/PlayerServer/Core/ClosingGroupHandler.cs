@@ -1,7 +1,5 @@
 using System;
 using NormeVex.SqlDataTools;
-using NormeVex.SqlDataTools.DataParams;
-
 namespace SuperTicker.PlayerServer.Core
 {
 	class ClosingGroupHandler : ClosingHandler

@@ -1,9 +1,7 @@
 using BLSoft;
 using NormeVex;
 using NormeVex.Automation;
-using NormeVex.ReaderUtils;
 using NormeVex.SqlDataTools;
-using SuperTicker.LSData.chameleon;
 using System;
 using System.Collections.Generic;
 using System.Web;

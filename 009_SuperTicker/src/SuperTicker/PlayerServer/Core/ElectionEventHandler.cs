@@ -9,9 +9,6 @@ using NormeVex.SqlDataTools;
 
 using System.ServiceModel.Syndication;
 using Nancy.Responses;
-using LSData.Context;
-using LSData.Context.PlayerService.v1;
-
 namespace SuperTicker.PlayerServer.Core
 {
     // show an election event with its offices and candidates

@@ -91,7 +91,7 @@ namespace SuperTicker.PlayerServer.Core
 				c.id = record.choiceId;
 				c.index = index;
 				c.topic = GetRundownTopics(context);
-				if (this.HasProperty(record, "groupid"))
+				if (HasProperty(record, "groupid"))
 				{
 					c.groupid = record.groupid;
 				}

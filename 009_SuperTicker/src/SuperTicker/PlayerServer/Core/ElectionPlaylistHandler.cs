@@ -141,8 +141,8 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override dynamic ProcessSingle(DataInstance db, int index, dynamic context, dynamic record, List<string> assetList)
 		{
-			var wrapped = new CustomDynamic();
-			var choice = new CustomDynamic();
+			dynamic wrapped = new CustomDynamic();
+			dynamic choice = new CustomDynamic();
 
 			wrapped.type = "elections";
 			wrapped.choice = choice;

@@ -4,13 +4,8 @@ using System.Linq;
 using Nancy;
 using NormeVex;
 using NormeVex.SqlDataTools;
-using LSData.Settings;
 using Newtonsoft.Json.Linq;
-using BLSoft.YouTubeCore;
 using Newtonsoft.Json;
-using NormeVex.KeyLock;
-using SuperTicker.Shared;
-
 namespace SuperTicker.PlayerServer.Core
 {
 	class FacebookHandler : SocialMediaHandler

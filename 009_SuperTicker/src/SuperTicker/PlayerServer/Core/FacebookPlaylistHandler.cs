@@ -1,8 +1,6 @@
 using System;
 using MySql.Data.MySqlClient;
 using NormeVex.SqlDataTools;
-using SuperTricker.PlayerServer.Types;
-
 namespace SuperTicker.PlayerServer.Core
 {
 	class FacebookPlaylistHandler : FacebookHandler

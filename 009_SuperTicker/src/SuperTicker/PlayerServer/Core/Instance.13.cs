@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
-using LSData;
 using NormeVex;
 using NormeVex.SqlDataTools;
 namespace SuperTicker.PlayerServer.Core

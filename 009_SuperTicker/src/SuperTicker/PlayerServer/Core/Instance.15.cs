@@ -70,7 +70,7 @@ namespace SuperTicker.PlayerServer.Core
         /// </summary>
         public async Task<Response> GetCommandsAsync(Request request, long since, int timeout)
         {
-            return await Task.Run(() => this.ReturnObjectAsJson(GetCommands(request, since, timeout)));
+            return await Task.Run(() => ReturnObjectAsJson(GetCommands(request, since, timeout)));
         }
 
         /// <summary>

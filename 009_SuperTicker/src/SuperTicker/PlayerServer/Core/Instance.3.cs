@@ -1,4 +1,3 @@
-using MineRia.SuperTicker.Shared.Data;
 using Chameleon.API;
 using Microsoft.CSharp.RuntimeBinder;
 using MySql.Data.MySqlClient;
@@ -7,13 +6,6 @@ using Newtonsoft.Json;
 using NormeVex;
 using NormeVex.Automation;
 using NormeVex.SqlDataTools;
-using SuperTicker.PlayerServer.Core.FastWpf.Primitives;
-using SuperTicker.PlayerServer.Core.LSData.HTML;
-using SuperTicker.PlayerServer.Core.LSData.Render;
-using SuperTicker.PlayerServer.Core.LSData.Render.Controls.Graphics;
-using SuperTicker.PlayerServer.Core.Networking;
-using SuperTicker.PlayerServer.Core.Networking.Http;
-using SuperTicker.PlayerServer.Core.Networking.Http.Models;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -5,13 +5,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using BLSoft;
-using LSData.Entity;
 using Nancy;
 using Nancy.Conventions;
 using Nancy.Hosting.Self;
 using NormeVex;
 using NormeVex.SqlDataTools;
-using SuperTicker.PlayerServer.Log4Tool;
 using Newtonsoft.Json;
 
 namespace SuperTicker.PlayerServer.Core

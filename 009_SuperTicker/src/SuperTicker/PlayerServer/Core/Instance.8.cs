@@ -1,13 +1,10 @@
 using Chameleon.API;
 using NormeVex;
 using NormeVex.SqlDataTools;
-using NormeVex.SqlDataTools.Transaction;
 using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ChameleonAPI = Chameleon.API.Chameleon;
-
 namespace SuperTicker.PlayerServer.Core
 {
   public partial class Instance : IDisposable

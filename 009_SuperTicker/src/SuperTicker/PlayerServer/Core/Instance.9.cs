@@ -46,7 +46,7 @@ namespace SuperTicker.PlayerServer.Core
 		{
 			if (request.Query.id == null)
 			{
-				return new Response() { StatusCode = HttpStatusCode.NoContent };
+				return new Response() { StatusCode = Nancy.HttpStatusCode.NoContent };
 			}
 
 			long id = (long)request.Query.id;

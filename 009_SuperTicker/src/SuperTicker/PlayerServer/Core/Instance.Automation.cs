@@ -347,7 +347,7 @@ namespace SuperTicker.PlayerServer.Core
 				GpiCommandMap.Clear();
 				CommandMap.Clear();
 
-				foreach (SuperTicker.PlayerServer.Core.Model.CommandShortcut shortcut in Settings.AutomationCommands)
+				foreach (CommandShortcut shortcut in Settings.AutomationCommands)
 				{
 					// Shortcuts with empty text are skipped so that an empty pattern cannot match
 					// all input.
@@ -441,14 +441,6 @@ namespace SuperTicker.PlayerServer.Core
 		public event EventHandler OnResetCommand;
 		public event EventHandler<ShowChangeEventArgs> OnShowChangeCommand;
 
-		#region Nested Member Classes
-		#region ShowChangeEventArgs
-		public class ShowChangeEventArgs : EventArgs
-		{
-			public string ShowName { get; set; }
-		}
-		#endregion  // END ShowChangeEventArgs Region
-		#endregion  // END Nested Member Classes Region
 	}
 	#endregion
 }

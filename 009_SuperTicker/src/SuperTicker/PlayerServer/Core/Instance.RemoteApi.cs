@@ -1,10 +1,6 @@
 using Nancy;
 using NormeVex.Automation;
 using NormeVex.SqlDataTools;
-using Flow.Lite;
-using Flow.Lite.FromSwitcher;
-using Flow.Lite.ToPlayer;
-using SuperTicker.PlayerServer.Web;
 using System;
 using System.Dynamic;
 using System.Linq;

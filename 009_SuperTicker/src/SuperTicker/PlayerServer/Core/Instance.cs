@@ -20,7 +20,6 @@ public partial class Instance : IDisposable
    private string _nextShowName;
    private DateTime? _nextShowStartTime;
    private FileCache _cache;
-   private LSData.LSDataService lsService;
    private ServiceHost lsHost;
    private NancyHost host;
    private CancellationTokenSource cancelToken;
@@ -69,7 +68,7 @@ public partial class Instance : IDisposable
                   // RequiredDataVersion is enough to pass. A missing or malformed value throws
                   // here and is reported as AuthenticationFailed, the same as a rejected login.
                   System.Version v = new System.Version(instance.QueryValue("SELECT version FROM smc_versions ORDER BY version DESC LIMIT 1") as string);
-                  return v >= RequiredDataVersion ? DataServerValidation.Valid : DataServerValidation.OldVersion;
+                  return v >= RequiredDataVersion ? DataServerValidation.Valid : DataServerValidation.UnsupportedVersion;
                }
                catch (Exception)
                {

@@ -1,4 +1,3 @@
-using EldaRix.Utility.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

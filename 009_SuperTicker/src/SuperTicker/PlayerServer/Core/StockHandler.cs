@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NormeVex;
-using LSData.DataAccess;
 using NormeVex.SqlDataTools;
 using BLSoft;
 using Chameleon.API;

@@ -5,21 +5,15 @@ using BLSoft;
 using NormeVex;
 using NormeVex.SqlDataTools;
 using Chameleon.API;
-using Interop.SuperTicker;
 using System.ServiceModel;
-using LSData;
 using System.Linq;
-using BLSoft.SSL;
 using System.Diagnostics;
 
 using ReaderUtils;
-using SuperTicker.ServerAutomation;
 using SuperTicker;
 using Telerik.Windows.Controls.ScheduleView;
 
 using System.Data.SqlClient;
-
-using SuperTicker.Education;
 using Nancy;
 using Nancy.Helpers;
 using Nancy.Hosting.Self;

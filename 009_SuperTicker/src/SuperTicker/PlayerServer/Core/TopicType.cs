@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using LSData.Utility;
 using Newtonsoft.Json;
 using NormeVex.SqlDataTools;
 using NormeVex;

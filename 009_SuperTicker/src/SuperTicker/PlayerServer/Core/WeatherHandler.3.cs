@@ -1,11 +1,10 @@
 using Nancy;
 using NormeVex;
-using NormeVex.CommonFunctions;
 using NormeVex.SqlDataTools;
 using System;
 using System.Collections.Generic;
 
-namespace SuperTicker.PlayerServer.Core.TopicQuery
+namespace SuperTicker.PlayerServer.Core
 {
     partial class WeatherHandler : BaseHandler
     {
@@ -18,7 +17,7 @@ namespace SuperTicker.PlayerServer.Core.TopicQuery
         {
             try
             {
-                string partPath = GetProjectPathFromRundown(request, db, setId);
+                string partPath = GetProjectPathFromRundown(db, setId);
                 var dictionary = parent.BackingStore;
                 foreach (var row in records)
                 {
