@@ -44,7 +44,10 @@ namespace NormeVex
             }
         }
 
-        public object this[string key] { get => BackingStore[key]; set => BackingStore[key] = value; }
+        /// <summary>
+        /// A missing key reads as null.
+        /// </summary>
+        public object this[string key] { get => BackingStore.TryGetValue(key, out var value) ? value : null; set => BackingStore[key] = value; }
         public ICollection<string> Keys => BackingStore.Keys;
         public ICollection<object> Values => BackingStore.Values;
         public int Count => BackingStore.Count;

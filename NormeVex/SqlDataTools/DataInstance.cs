@@ -72,8 +72,8 @@ namespace NormeVex.SqlDataTools
         }
 
         /// <summary>
-        /// The rows, each passed through rowPostStep (with its index from offset and the extra
-        /// parameter) when one is given.
+        /// The rows from the offset on, each passed through rowPostStep (with its row index and
+        /// the extra parameter) when one is given.
         /// </summary>
         public IEnumerable<T> QuerySet<T>(string sql, Tuple<string, object>[] parameters, int offset = 0, Func<DataInstance, int, dynamic, dynamic, T> rowPostStep = null, object extraParam = null)
         {
@@ -85,7 +85,7 @@ namespace NormeVex.SqlDataTools
                 while (reader.Read())
                     rows.Add(ReadRow(reader));
             }
-            return rows.Select((row, i) => rowPostStep != null ? rowPostStep(this, offset + i, row, extraParam) : (T)(object)row).ToList();
+            return rows.Skip(offset).Select((row, i) => rowPostStep != null ? rowPostStep(this, offset + i, row, extraParam) : (T)(object)row).ToList();
         }
 
         public List<dynamic> QuerySet(string sql, params Tuple<string, object>[] parameters)
@@ -109,7 +109,7 @@ namespace NormeVex.SqlDataTools
         }
 
         /// <summary>
-        /// The first row (through the post step when one is given), or null when there is none.
+        /// The row at the offset (through the post step when one is given), or null when there is none.
         /// </summary>
         public dynamic QuerySingle(string sql, Tuple<string, object>[] parameters, int offset = 0, Func<DataInstance, int, dynamic, dynamic, object> postProcessStep = null, object extraParam = null)
         {

@@ -22,6 +22,7 @@ namespace Nancy.Hosting.Self
     /// Listens on the base URIs ("localhost" means every interface, as in Nancy) and answers each
     /// request on its own task: the bootstrapper's static content conventions first, then the
     /// routes of the NancyModule classes of the loaded assemblies, one module object per request.
+    /// The root path (where Views/ is) is the folder of the bootstrapper's assembly.
     /// </summary>
     public class NancyHost : IDisposable
     {
@@ -93,7 +94,7 @@ namespace Nancy.Hosting.Self
                 Path = "/" + raw.Url.AbsolutePath.Substring(basePath.Length).TrimStart('/'),
                 Query = raw.Url.Query,
             };
-            var context = new NancyContext { Request = new Request(raw.HttpMethod, url, body), RootPath = AppDomain.CurrentDomain.BaseDirectory };
+            var context = new NancyContext { Request = new Request(raw.HttpMethod, url, body), RootPath = Path.GetDirectoryName(bootstrapper.GetType().Assembly.Location) };
             Response response;
             try
             {

@@ -20,7 +20,7 @@ namespace SuperTicker.PlayerServer.Core
             // Casts pull typed values out of the dynamic record before passing them to the static
             // helper.
             var showId = (long?) record.showId;
-            var showCode = (string) record.showCode;
+            var showCode = (string) record["showCode"];
 
             // also include graphics
             record.graphics = GetGraphics(db, showId, showCode, record.id);
