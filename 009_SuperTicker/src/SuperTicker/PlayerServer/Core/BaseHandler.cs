@@ -74,7 +74,11 @@ namespace SuperTicker.PlayerServer.Core
 
         protected virtual string GetCommand(InternalContentRequest contentRequest, DataInstance db = null)
         {
-            var command = new StringBuilder(GetHandlerCommand(contentRequest, db));
+            var handlerCommand = GetHandlerCommand(contentRequest, db);
+            // A handler with nothing to run (an empty playlist, a query row without SQL) gives no command.
+            if (handlerCommand == null)
+                return null;
+            var command = new StringBuilder(handlerCommand);
             command.AppendLine();
 
             if (contentRequest.Shuffle)
@@ -231,7 +235,7 @@ namespace SuperTicker.PlayerServer.Core
             // The reader offset comes from the record index, and rows are shaped by Process using
             // the context built above. CustomizeContext runs before the command is built, so
             // subclasses can add context fields first.
-            IEnumerable<dynamic> content = db.Query<IEnumerable<dynamic>>(command, GetParameters(contentRequest), contentRequest.Record.Index, Process, (object)context);
+            IEnumerable<dynamic> content = command == null ? new object[0] : db.Query<IEnumerable<dynamic>>(command, GetParameters(contentRequest), contentRequest.Record.Index, Process, (object)context);
 
             contentRequest.SetResult(content);
 

@@ -135,7 +135,7 @@ namespace SuperTicker.PlayerServer.Core
 			post.post.message = record.message;
 			post.post.likes = record.likeCount;
 			post.post.name = record.fromAccount;
-			post.post.time = record.time;
+			post.post.time = record["time"];
 			// Media rows are looked up by post ID in the given media table, and the found assets
 			// are added to assetList.
 			post.post.media = GetAssociatedMedia(context.request, db, mediaTable, "postID", record.ID, assetList);
