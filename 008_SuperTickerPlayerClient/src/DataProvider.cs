@@ -216,7 +216,7 @@ namespace SuperTicker.PlayerClient
                     // query api/rundown
                     var urlRemainder = GetQueryUrl(count);
 
-                    var result = DataAccess.Query(urlRemainder);
+                    var result = new { response = DataAccess.Query(urlRemainder)?.Data };
                     try
                     {
                         if (result != null)
@@ -272,13 +272,13 @@ namespace SuperTicker.PlayerClient
                                     {
                                         foreach (dynamic o in result.response.locator.shuffleIgnore)
                                         {
-                                            if (o.shuffleIgnoreList.Count == 0)
+                                            if (o.ignores.Count == 0)
                                             {
                                                 shuffleIgnore.Remove(o.topicId);
                                             }
                                             else
                                             {
-                                                shuffleIgnore[o.topicId] = o.shuffleIgnoreList;
+                                                shuffleIgnore[o.topicId] = o.ignores;
                                             }
                                         }
                                     }
@@ -394,9 +394,9 @@ namespace SuperTicker.PlayerClient
             {
                 type = type,
                 id = id,
-                channel = channelId,
-                segmentStart = start,
-                segmentEnd = end
+                channelId = channelId,
+                start = start,
+                end = end
             };
             // Reports what actually aired for a segment; it does not touch the queue.
             DataAccess.Post("/api/asrun", o);

@@ -53,7 +53,6 @@ namespace SuperTicker.PlayerClient
 
             // Start out core API
             serviceHost = new ServiceHost(this, new Uri(String.Format("net.pipe://localhost/ST3GraphicComms_{0}", instanceIndex)));
-            serviceHost.Open();
 
             RaiseStatusChange("Graphic Engine started.", "No details.");
         }

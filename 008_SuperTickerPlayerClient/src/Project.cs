@@ -117,7 +117,7 @@ namespace SuperTicker.PlayerClient
 				return false;
 			}
 
-			var graphics = dataAccess.Query(projectData.url);
+			var graphics = dataAccess.Query(projectData.href);
 			// A query result without a graphics list still counts as a successful load, leaving
 			// Zones empty.
 			if (graphics.graphics != null) foreach (var graphic in graphics.graphics)

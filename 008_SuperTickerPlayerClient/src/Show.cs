@@ -26,7 +26,7 @@ namespace SuperTicker.PlayerClient
             if (ret.Project == null)
                 return null;
 
-            ret.Rundown = dataAccess.Query(showData.rundown.url);
+            ret.Rundown = dataAccess.Query(showData.rundown.href);
             ret.ProjectData = showData.project;
 
             return ret;
@@ -164,7 +164,7 @@ namespace SuperTicker.PlayerClient
                 // Graphics are reloaded only when the incoming show has a different Id; taking
                 // over the same show just re-applies the stored rundown to the zones.
                 System.Threading.ManualResetEvent showCompleteEvent = new System.Threading.ManualResetEvent(false);
-                dynamic graphics = DataAccess.Query(ProjectData.url);
+                dynamic graphics = DataAccess.Query(ProjectData.href);
                 if (graphics.graphics != null)
                 {
                     foreach (Zone zone in this.Project.Zones.Values)

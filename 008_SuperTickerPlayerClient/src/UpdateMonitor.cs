@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RossClient;
 using SuperTicker.ClientAPI;
 using NormeVex;
 using System.Threading.Tasks;

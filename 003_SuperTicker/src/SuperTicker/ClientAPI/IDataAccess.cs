@@ -5,7 +5,7 @@ namespace SuperTicker.ClientAPI
     /// </summary>
     public interface IDataAccess
     {
-        object Query(string url);
+        dynamic Query(string url);
         bool Post(string url, object contents);
     }
 }

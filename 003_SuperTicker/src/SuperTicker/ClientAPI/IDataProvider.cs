@@ -8,7 +8,7 @@ namespace SuperTicker.ClientAPI
     /// </summary>
     public interface IDataProvider
     {
-        List<object> Content { get; }
+        List<dynamic> Content { get; }
         string ContentType { get; }
         void Refresh(bool async = true);
         void Pop();

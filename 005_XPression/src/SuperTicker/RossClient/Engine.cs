@@ -38,6 +38,17 @@ namespace SuperTicker.RossClient
             OnGpi(this, new GPIEventArgs { Board = BoardID, Index = PinID, State = PinState });
         }
 
+        /// <summary>
+        /// Creates the renderer (here its stand-in) and keeps the data access for the projects.
+        /// </summary>
+        public bool Initialize(IDataAccess dataAccess)
+        {
+            DataAccess = dataAccess;
+            XPression = new XPression.xpEngineClass();
+            XPression.OnGPI += XPression_OnGPI;
+            return true;
+        }
+
         public void Dispose()
         {
         }

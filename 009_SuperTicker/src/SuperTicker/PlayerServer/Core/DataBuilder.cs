@@ -375,7 +375,7 @@ namespace SuperTicker.PlayerServer.Core
             int priorCount = content.Count;
 
             var itemList = internalRequest.Result.Content.ToList();
-            var newContent = itemList.Select( x => new { subtopicId = rundownEntry.SubtopicId, rdTopicId = rundownEntry.Id, rdIndex = (int?) null, scene = rundownEntry.Scene, data = x } );
+            var newContent = itemList.Select( x => new { id = (x as IDictionary<string, object>)?["id"], subtopicId = rundownEntry.SubtopicId, rdTopicId = rundownEntry.Id, rdIndex = (int?) null, scene = rundownEntry.Scene, data = x } );
             
             // Ids of shuffled items are remembered per rundown topic, so later requests can skip
             // items that have already played. The list is made per call, so adding to it in place
