@@ -399,7 +399,7 @@ namespace SuperTicker.PlayerClient
                 end = end
             };
             // Reports what actually aired for a segment; it does not touch the queue.
-            DataAccess.Post("/api/asrun", o);
+            DataAccess.Post("api/asrun", o);
         }
     }
 }
