@@ -26,7 +26,7 @@ namespace NormeVex.ViewModel
         {
             var dispatcher = Dispatcher;
             if (dispatcher != null && !dispatcher.CheckAccess())
-                dispatcher.Invoke(action);
+                dispatcher.Invoke(action, new object[0]);
             else
                 action();
         }

@@ -98,27 +98,27 @@ namespace SuperTicker.Player.Common.ViewModel
             switch (BackingStore.ValidateDataServer(Settings.BackingStore))
             {
                 // A value outside these cases leaves Status and IsValid as they were before.
-                case DataServerValidation.ServerIncorrect:
+                case DataServerValidation.Unreachable:
                     Status = $"Failed to connect to {dbLocation}";
                     IsValid = false;
                     break;
 
-                case DataServerValidation.CannotConnect:
+                case DataServerValidation.Unknown:
                     Status = "Failed to connect!";
                     IsValid = false;
                     break;
 
-                case DataServerValidation.DatabaseIncorrect:
+                case DataServerValidation.AuthenticationFailed:
                     Status = $"Database {dbName} on {dbLocation} does not exist.";
                     IsValid = false;
                     break;
 
-                case DataServerValidation.VersionIncorrect:
+                case DataServerValidation.UnsupportedVersion:
                     Status = $"Warning! Database {dbName} on {dbLocation} is out of date. Version {Instance.RequiredDataVersion} required.";
                     IsValid = false;
                     break;
 
-                case DataServerValidation.Success:
+                case DataServerValidation.Valid:
                     Status = $"Connected to {dbName} on {dbLocation}.";
                     IsValid = true;
                     break;

@@ -2,12 +2,12 @@ namespace SuperTicker.Player.ClientApp
 {
     using System;
     using System.Linq;
+    using System.Threading.Tasks;
+    using BLSoft;
+    using Common.ViewModel;
     using Mono.Unix;
     using Mono.Unix.Native;
-    using BLSoft;
-    using Model;
-    using PlayerClient;
-    using PlayerServer.Core;
+    using ViewModel;
 
     /// <summary>
     /// The program's start without window or tray (WPF does not run under Mono): the work of
@@ -17,27 +17,25 @@ namespace SuperTicker.Player.ClientApp
     {
         public static void Main(string[] args)
         {
-            var settings = Settings.LoadSettings();
-            ErrorLog.SetLogFilter((ErrorLogType)settings.LogSetting);
-            Console.WriteLine($"{Utilities.ProductName} {Utilities.ProductVersion}: settings {Settings.Filename}, log {ErrorLog.LogFolder}");
+            var settings = new SettingsModel(null);
+            var log = new LogViewModel((ErrorLogType)settings.BackingStore.LogSetting);
+            Console.WriteLine($"{Utilities.ProductName} {Utilities.ProductVersion}: settings {Model.Settings.Filename}, log {ErrorLog.LogFolder}");
 
-            var instances = settings.InstanceSettings.Select(s => new Instance(s, "ST 3.0")).ToList();
-            foreach (var instance in instances.Where(x => x.Settings.ServerSettings.AutoStart))
-                Console.WriteLine($"{instance.Settings.Name}: server {(instance.Start() ? "started" : "failed")} on port {instance.Settings.ServerSettings.Port}");
-
-            var index = 1;
-            var clients = settings.InstanceSettings.Select(s => new GraphicEngine(() => new SdiInstanceSettings(s), index++)).ToList();
-            clients.ForEach(c => c.Start());
+            var instances = settings.InstanceSettings.Select(x => new ClientInstanceModel(x)).ToList();
+            Parallel.ForEach(instances, x =>
+            {
+                if (x.Server.Settings.AutoStartServer)
+                    Console.WriteLine($"{x.Settings.Name}: server {(x.Server.StartServer() ? "started" : "failed")} on port {x.Settings.ServerPort}");
+            });
+            var instanceIndex = 1;
+            foreach (var x in instances)
+                x.StartupClient(instanceIndex++);
 
             // Ctrl+C or a kill (SIGINT, SIGTERM) ends it.
             UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
 
-            clients.ForEach(c => c.Dispose());
-            foreach (var instance in instances)
-            {
-                instance.Stop();
-                instance.Dispose();
-            }
+            foreach (var x in instances)
+                x.Dispose();
         }
     }
 }

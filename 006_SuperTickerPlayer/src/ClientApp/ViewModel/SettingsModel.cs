@@ -7,6 +7,7 @@ namespace SuperTicker.Player.ClientApp.ViewModel
     using PlayerServer.Core;
     using NormeVex.ViewModel;
     using ClientApp.Model;
+    using Common.ViewModel;
 
     /// <summary>
     /// View model over the loaded settings; every instance change is written straight back to the
@@ -23,12 +24,12 @@ namespace SuperTicker.Player.ClientApp.ViewModel
             foreach (var settings in BackingStore.InstanceSettings)
             {
                 // always create this shortcut if not defined
-                var sc = settings.AutomationCommands.FirstOrDefault(x => x.Command == AutomationCommand.Show);
+                var sc = settings.AutomationCommands.FirstOrDefault(x => x.Command == AutomationCommand.ChangeShow);
                 if (sc == null)
                 {
                     sc = new CommandShortcut
                              {
-                                 Command = AutomationCommand.Show,
+                                 Command = AutomationCommand.ChangeShow,
                                  GpiDeviceIndex = -1,
                                  GpiIndex = -1,
                                  Hotkey = Key.F6,

@@ -2,7 +2,6 @@ using BLSoft;
 using NormeVex;
 using NormeVex.ViewModel;
 using SuperTicker.Player.ClientApp.Model;
-using SuperTicker.Player.Common.Models;
 using SuperTicker.PlayerClient;
 using SuperTicker.PlayerServer.Core;
 using System;

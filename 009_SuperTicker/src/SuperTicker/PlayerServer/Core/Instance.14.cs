@@ -73,10 +73,9 @@ namespace SuperTicker.PlayerServer.Core
 
 				IDictionary<string, object> dict = player as IDictionary<string, object>;
 
-				// Convert.ToInt32 turns a DBNull column into 0, so a player with no channel or
-				// show reports 0 rather than null.
-				channelId = Convert.ToInt32(dict["channelId"]);
-				showId = Convert.ToInt32(dict["showId"]);
+				// A player with no channel or show reports null.
+				channelId = dict["channelId"] == null ? (long?)null : Convert.ToInt32(dict["channelId"]);
+				showId = dict["showId"] == null ? (long?)null : Convert.ToInt32(dict["showId"]);
 				return true;
 			}
 		}
