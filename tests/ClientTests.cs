@@ -137,7 +137,9 @@ namespace SuperTicker.Tests
                 client.Clear(false);
                 WaitForLog(mark, "cleared frame buffer 0 layer 0");
 
-                // Reset starts the zone's content from the top of the rundown again.
+                // Reset starts the zone's content from the top of the rundown again (once the
+                // content read ahead in the background has come in).
+                Thread.Sleep(1000);
                 mark = LogMark();
                 client.ResetRundown();
                 Assert.Contains(Log(mark), l => l.EndsWith("zone=main&count=2"));

@@ -114,7 +114,6 @@ namespace SuperTicker.Tests
             foreach (var row in System.Text.RegularExpressions.Regex.Split(rows, ";(?=INSERT)"))
                 server.Sql(row);
             var items = Items(Batch(Rundown((table, subtopic)), 1));
-            Console.WriteLine(table + ": " + string.Join(",", items.Select(i => i.ToString(Newtonsoft.Json.Formatting.None))));
             Assert.Equal(expected, (string)Assert.Single(items).SelectToken(path));
         }
         private void Stories(long topic, params long[] ids)
