@@ -59,6 +59,7 @@ namespace SuperTicker.Tests
         /// </summary>
         internal static long PlayedShow(ServerFixture server, string name, params string[] headers)
         {
+            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             var project = server.Sql("INSERT INTO project (name, path) VALUES (@p0, @p1)", name, $"D:\\Projects\\{name}.xpf");
             File.WriteAllText(Path.Combine(server.ProjectFolder, name + "_st3.xpf"), "scene Crawl\n  object ^story.header\n  object ^promo.caption\n");
             var set = server.Sql("INSERT INTO rundown_set (name, projectID) VALUES (@p0, @p1)", name, project);
@@ -71,7 +72,7 @@ namespace SuperTicker.Tests
             var priority = headers.Length;
             foreach (var header in headers)
                 server.Sql("INSERT INTO story (topicID, header, priority) VALUES (@p0, @p1, @p2)", topic, header, priority--);
-            server.Sql("INSERT INTO rundown_subtopic (rundownID, topicID, subtopicID, priority) VALUES (@p0, (SELECT ID FROM rundown_topic WHERE itemTable='story_topic' LIMIT 1), @p1, 1)", rundown, topic);
+            server.Sql("INSERT INTO rundown_subtopic (rundownID, topicID, subtopicID, priority) VALUES (@p0, 900, @p1, 1)", rundown, topic);
             server.Sql("INSERT INTO player (player_name, current_theme, channelID) VALUES (@p0, @p1, 4) ON DUPLICATE KEY UPDATE current_theme=@p1, channelID=4", ServerFixture.PlayerName, show);
             return show;
         }
@@ -100,7 +101,6 @@ namespace SuperTicker.Tests
         [Fact]
         public void TheCurrentShowIsLoadedAndPlayed()
         {
-            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             PlayedShow(server, "Played", "First story", "Second story");
             var mark = LogMark();
             var client = Client(server, true);
@@ -118,7 +118,6 @@ namespace SuperTicker.Tests
         [Fact]
         public void OnlineOfflineClearAndResetReachTheRenderer()
         {
-            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             PlayedShow(server, "Driven", "Story one", "Story two");
             var mark = LogMark();
             var client = Client(server, false);
@@ -231,7 +230,6 @@ namespace SuperTicker.Tests
         [Fact]
         public void TheDataProviderPagesThroughTheZonesContent()
         {
-            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             var show = PlayedShow(server, "Paged", "One", "Two", "Three", "Four", "Five");
             long set;
             using (var db = server.Db())

@@ -21,7 +21,7 @@ namespace SuperTicker.Tests
         }
 
         /// <summary>An instance of the app as it is saved, with its own server port and the test player's name.</summary>
-        private SdiInstanceSettings Saved()
+        internal static SdiInstanceSettings Saved(ServerFixture server)
         {
             var settings = new SdiInstanceSettings { Name = "VM" };
             settings.FlowSettings.FlowUrl = server.FlowUrl;
@@ -34,7 +34,7 @@ namespace SuperTicker.Tests
             return settings;
         }
 
-        private static void WaitFor(Func<bool> condition, string what)
+        internal static void WaitFor(Func<bool> condition, string what)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
@@ -47,10 +47,9 @@ namespace SuperTicker.Tests
         [Fact]
         public void TheAppStartsServerAndClientThroughItsViewModels()
         {
-            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             ClientTests.PlayedShow(server, "Startup", "Started story");
             var mark = ClientTests.LogMark();
-            var instance = new ClientInstanceModel(new SdiInstanceSettingsModel(Saved()));
+            var instance = new ClientInstanceModel(new SdiInstanceSettingsModel(Saved(server)));
             try
             {
                 Assert.True(instance.Server.StartServer());
@@ -71,7 +70,7 @@ namespace SuperTicker.Tests
         [Fact]
         public void DatabaseSettingsAreAppliedAndChecked()
         {
-            var saved = Saved();
+            var saved = Saved(server);
             var instance = new InstanceModel(new SdiInstanceSettingsModel(saved), "ST 3.0");
             var database = instance.Database;
             Assert.True(database.IsValid, database.Status);
@@ -93,12 +92,11 @@ namespace SuperTicker.Tests
         [Fact]
         public void AnAppliedShowIsWrittenToThePlayerAndPlayed()
         {
-            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (900, 'stories', 'story_topic')");
             ClientTests.PlayedShow(server, "Before", "Old story");
             var next = ClientTests.PlayedShow(server, "After", "New story");
             server.Sql("UPDATE player SET current_theme=(SELECT ID FROM `show` WHERE name='Before'), channelID=NULL WHERE player_name=@p0", ServerFixture.PlayerName);
             var mark = ClientTests.LogMark();
-            var instance = new ClientInstanceModel(new SdiInstanceSettingsModel(Saved()));
+            var instance = new ClientInstanceModel(new SdiInstanceSettingsModel(Saved(server)));
             try
             {
                 instance.Server.StartServer();
@@ -137,7 +135,7 @@ namespace SuperTicker.Tests
             var backup = File.Exists(file) ? File.ReadAllBytes(file) : null;
             try
             {
-                var model = new SettingsModel(new Settings { InstanceSettings = new[] { Saved() } });
+                var model = new SettingsModel(new Settings { InstanceSettings = new[] { Saved(server) } });
                 var instance = model.InstanceSettings.Single();
                 instance.ServerPort = 8765;
                 instance.Password = "s3cret";

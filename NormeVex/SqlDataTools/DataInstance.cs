@@ -32,6 +32,7 @@ namespace NormeVex.SqlDataTools
                 Password = password,
                 ConnectionTimeout = (uint)timeout,
                 AllowUserVariables = true,
+                AutoEnlist = false,
                 SslMode = MySqlSslMode.None,
                 CharacterSet = "utf8mb4",
             }.ConnectionString)

@@ -113,9 +113,6 @@ namespace SuperTicker.PlayerServer.Core
 	    {
 	        ErrorLog.Log(ErrorLogType.Read, "ChameleonAPI.SetOnline called.");
 
-	        // GET CALLBACK UNIQUE TO CALLER
-	        Callback = OperationContext.Current.GetCallbackChannel<IChameleonCallback>();
-
 	        SetOnline(assetName, projectName, templateName, tags, null, keepOnline);
 	    }
 
@@ -127,6 +124,9 @@ namespace SuperTicker.PlayerServer.Core
             templateName = templateName?.ToLower();
 
             ErrorLog.Log(ErrorLogType.Read, "ChameleonAPI.SetOnline called.");
+
+            // GET CALLBACK UNIQUE TO CALLER (both forms of SetOnline come here)
+            Callback = OperationContext.Current.GetCallbackChannel<IChameleonCallback>();
 
             try
             {
