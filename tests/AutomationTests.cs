@@ -44,11 +44,11 @@ namespace SuperTicker.Tests
 
         private void Stop(ClientInstanceModel instance)
         {
-            instance.BackingStore.SignalShowChange();
-            instance.Server.StopServer();
             instance.Settings.IPSettings.IsEnabled = false;
             instance.BackingStore.UpdateIP();
+            instance.BackingStore.SignalShowChange();
             instance.Dispose();
+            instance.Server.StopServer();
         }
 
         private static void Send(Stream stream, string text) => stream.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);

@@ -62,8 +62,8 @@ namespace SuperTicker.Tests
             finally
             {
                 instance.BackingStore.SignalShowChange();
-                instance.Server.StopServer();
                 instance.Dispose();
+                instance.Server.StopServer();
             }
         }
 
@@ -123,8 +123,8 @@ namespace SuperTicker.Tests
             finally
             {
                 instance.BackingStore.SignalShowChange();
-                instance.Server.StopServer();
                 instance.Dispose();
+                instance.Server.StopServer();
             }
         }
 
