@@ -46,9 +46,10 @@ namespace SuperTicker.Tests
         {
             instance.Settings.IPSettings.IsEnabled = false;
             instance.BackingStore.UpdateIP();
+            var serverModel = instance.Server;
             instance.BackingStore.SignalShowChange();
             instance.Dispose();
-            instance.Server.StopServer();
+            serverModel.StopServer();
         }
 
         private static void Send(Stream stream, string text) => stream.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);

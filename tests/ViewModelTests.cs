@@ -61,9 +61,10 @@ namespace SuperTicker.Tests
             }
             finally
             {
+                var serverModel = instance.Server;
                 instance.BackingStore.SignalShowChange();
                 instance.Dispose();
-                instance.Server.StopServer();
+                serverModel.StopServer();
             }
         }
 
@@ -122,9 +123,10 @@ namespace SuperTicker.Tests
             }
             finally
             {
+                var serverModel = instance.Server;
                 instance.BackingStore.SignalShowChange();
                 instance.Dispose();
-                instance.Server.StopServer();
+                serverModel.StopServer();
             }
         }
 
