@@ -212,6 +212,7 @@ namespace SuperTicker.Tests
             Directory.CreateDirectory(Path.Combine(server.ProjectFolder, "Static"));
             File.WriteAllText(Path.Combine(server.ProjectFolder, "Static", "clip.mp4"), "video");
             Assert.Equal("video", server.Get("/projects/Static/clip.mp4"));
+            Assert.Equal("video", server.Get("/project/Static/clip.mp4"));
             Assert.Equal(404, ServerFixture.Send(server.BaseUrl + "/projects/../flow.txt").Status);
         }
 

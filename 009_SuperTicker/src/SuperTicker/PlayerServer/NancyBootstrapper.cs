@@ -122,9 +122,9 @@ namespace SuperTicker.PlayerServer
                     var localpath = GetLocalProjectFolder(instance.Settings.PlayerSettings.ProjectFolder);
                     var ext = Path.GetExtension(path).ToLower();
 
-                    // Both prefixes drop nine characters: "/project/" loses its whole prefix,
-                    // while "/projects/x.mp4" becomes "/x.mp4" with its leading slash kept.
-                    var requested = path.Substring(9);
+                    // Both prefixes are dropped up to their closing slash: "/project/x.mp4" and
+                    // "/projects/x.mp4" both become "/x.mp4", with the leading slash kept.
+                    var requested = path.Substring(path.IndexOf('/', 1));
 
                     // A parent segment answers not found rather than null, so no later convention
                     // gets to serve the path.
@@ -136,8 +136,7 @@ namespace SuperTicker.PlayerServer
                         };
                     }
 
-                    // Plain concatenation, not Path.Combine: a request under "/project/" only
-                    // joins cleanly when the folder path ends in a separator.
+                    // Plain concatenation, not Path.Combine: the request keeps its leading slash.
                     var localPath = localpath + requested.Replace('/', '\\');
 
                     // Only these extensions are treated as video; every other request goes to
