@@ -46,10 +46,7 @@ namespace SuperTicker.Tests
         {
             instance.Settings.IPSettings.IsEnabled = false;
             instance.BackingStore.UpdateIP();
-            var serverModel = instance.Server;
-            instance.BackingStore.SignalShowChange();
-            instance.Dispose();
-            serverModel.StopServer();
+            ViewModelTests.Stop(instance);
         }
 
         private static void Send(Stream stream, string text) => stream.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);

@@ -77,16 +77,19 @@ namespace SuperTicker.Tests
             return show;
         }
 
+        /// <summary>The player client's settings for the fixture's server.</summary>
+        internal static GraphicSettings Settings(ServerFixture server, bool alwaysOnline) => new GraphicSettings
+        {
+            CustomDataHost = "localhost",
+            CustomDataPort = server.Instance.Settings.ServerSettings.Port,
+            CustomDataEndpoint = "Ticker",
+            DefaultProjectFolder = server.ProjectFolder,
+            AlwaysOnline = alwaysOnline,
+        };
+
         internal static GraphicEngine Client(ServerFixture server, bool alwaysOnline)
         {
-            var settings = new GraphicSettings
-            {
-                CustomDataHost = "localhost",
-                CustomDataPort = server.Instance.Settings.ServerSettings.Port,
-                CustomDataEndpoint = "Ticker",
-                DefaultProjectFolder = server.ProjectFolder,
-                AlwaysOnline = alwaysOnline,
-            };
+            var settings = Settings(server, alwaysOnline);
             var client = new GraphicEngine(() => settings, 1);
             client.Start();
             return client;
@@ -192,12 +195,7 @@ namespace SuperTicker.Tests
             }
         }
 
-        private DataAccess Access() => new DataAccess(() => new GraphicSettings
-        {
-            CustomDataHost = "localhost",
-            CustomDataPort = server.Instance.Settings.ServerSettings.Port,
-            CustomDataEndpoint = "Ticker",
-        });
+        private DataAccess Access() => new DataAccess(() => Settings(server, false));
 
         [Fact]
         public void ProjectFilesArePreferredInTheirPlayerFormAndFoundBelowTheFolder()

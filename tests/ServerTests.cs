@@ -83,8 +83,8 @@ namespace SuperTicker.Tests
                     repeated, start, start.AddHours(1), $"DTSTART:{start:yyyyMMdd'T'HHmmss}\nDTEND:{start.AddHours(1):yyyyMMdd'T'HHmmss}\nRRULE:FREQ=DAILY;INTERVAL=1\n");
                 Assert.Equal("Repeated", (string)JObject.Parse(server.Get("/api/default"))["name"]);
 
-                // Today's occurrence excluded: nothing runs.
-                server.Sql("UPDATE channel_schedule SET recurrenceRule=CONCAT(recurrenceRule, @p0)", $"EXDATE:{DateTime.Now.Date.AddHours(12):yyyyMMdd'T'HHmmss'Z'}");
+                // The running occurrence's day excluded: nothing runs.
+                server.Sql("UPDATE channel_schedule SET recurrenceRule=CONCAT(recurrenceRule, @p0)", $"EXDATE:{start.AddDays(7).Date.AddHours(12):yyyyMMdd'T'HHmmss'Z'}");
                 Assert.Equal("null", server.Get("/api/default"));
 
                 server.Sql("INSERT INTO channel_schedule (showID, channelID, scheduleStart, scheduleEnd) VALUES (@p0, 7, @p1, @p2)",

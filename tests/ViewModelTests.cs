@@ -34,6 +34,14 @@ namespace SuperTicker.Tests
             return settings;
         }
 
+        internal static void Stop(ClientInstanceModel instance)
+        {
+            var serverModel = instance.Server;
+            instance.BackingStore.SignalShowChange();
+            instance.Dispose();
+            serverModel.StopServer();
+        }
+
         internal static void WaitFor(Func<bool> condition, string what)
         {
             var watch = Stopwatch.StartNew();
@@ -61,10 +69,7 @@ namespace SuperTicker.Tests
             }
             finally
             {
-                var serverModel = instance.Server;
-                instance.BackingStore.SignalShowChange();
-                instance.Dispose();
-                serverModel.StopServer();
+                Stop(instance);
             }
         }
 
@@ -123,10 +128,7 @@ namespace SuperTicker.Tests
             }
             finally
             {
-                var serverModel = instance.Server;
-                instance.BackingStore.SignalShowChange();
-                instance.Dispose();
-                serverModel.StopServer();
+                Stop(instance);
             }
         }
 
