@@ -21,8 +21,6 @@ namespace NormeVex
             return true;
         }
 
-        public override IEnumerable<string> GetDynamicMemberNames() => BackingStore.Keys;
-
         /// <summary>
         /// Copies records, dictionaries and lists all the way down; other values are shared.
         /// </summary>

@@ -74,20 +74,6 @@ namespace Nancy
             return true;
         }
 
-        public override bool TrySetMember(SetMemberBinder binder, object value)
-        {
-            this[binder.Name] = value;
-            return true;
-        }
-
-        public override bool TryGetIndex(GetIndexBinder binder, object[] indexes, out object result)
-        {
-            result = this[(string)indexes[0]];
-            return true;
-        }
-
-        public override IEnumerable<string> GetDynamicMemberNames() => values.Keys;
-
         public void Add(string key, object value) => this[key] = value;
 
         object IDictionary<string, object>.this[string key] { get => this[key]; set => this[key] = value; }
@@ -119,8 +105,6 @@ namespace Nancy
         }
 
         public object Value { get; }
-
-        public bool HasValue => Value != null;
 
         private string Text => Convert.ToString(Value, CultureInfo.InvariantCulture);
 
