@@ -24,7 +24,6 @@ namespace SuperTicker.Tests
         /// <summary>The renderer stand-in's log lines written since the mark.</summary>
         internal static string WaitForLog(long mark, string text, int seconds = 20)
         {
-            var file = Path.Combine(ErrorLog.LogFolder, ErrorLog.CurrentLogFileName);
             var watch = Stopwatch.StartNew();
             while (true)
             {
