@@ -147,6 +147,8 @@ namespace SuperTicker.Tests
             var query = server.Sql("INSERT INTO `query` (name, `query`) VALUES ('q', @p0)", $"SELECT media AS picture FROM media WHERE ID={media}");
             Assert.Equal("camera", server.Get($"/api/querymedia?subtopicId={query}&id=1&varName=picture"));
             Assert.Equal(404, ServerFixture.Send($"{server.BaseUrl}/api/querymedia?subtopicId={query}&id=2&varName=picture").Status);
+            var text = server.Sql("INSERT INTO `query` (name, `query`) VALUES ('t', 'SELECT ''IMGA'' AS pic')");
+            Assert.Equal(500, ServerFixture.Send($"{server.BaseUrl}/api/querymedia?subtopicId={text}&id=1&varName=pic").Status);
         }
 
         [Fact]

@@ -132,6 +132,17 @@ namespace Nancy.Hosting.Self
 
         private static void Send(HttpListenerContext http, Response response)
         {
+            var body = new MemoryStream();
+            try
+            {
+                if (http.Request.HttpMethod != "HEAD")
+                    response.Contents(body);
+            }
+            catch (Exception ex)
+            {
+                response = new Response { StatusCode = HttpStatusCode.InternalServerError, ContentType = "text/plain", ReasonPhrase = ex.GetType().Name };
+                body.SetLength(0);
+            }
             var output = http.Response;
             output.StatusCode = (int)response.StatusCode;
             if (response.ReasonPhrase != null)
@@ -139,9 +150,6 @@ namespace Nancy.Hosting.Self
             output.ContentType = response.ContentType;
             foreach (var header in response.Headers)
                 output.Headers[header.Key] = header.Value;
-            var body = new MemoryStream();
-            if (http.Request.HttpMethod != "HEAD")
-                response.Contents(body);
             output.ContentLength64 = body.Length;
             body.Position = 0;
             body.CopyTo(output.OutputStream);
