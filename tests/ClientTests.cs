@@ -104,12 +104,45 @@ namespace SuperTicker.Tests
         public void TheCurrentShowIsLoadedAndPlayed()
         {
             PlayedShow(server, "Played", "First story", "Second story");
+            File.WriteAllText(Path.Combine(server.ProjectFolder, "Played_st3.xpf"), "scene Crawl 1\n  object ^story.header\n");
             var mark = LogMark();
             var client = Client(server, true);
             try
             {
                 Assert.Contains("Crawl: ^story.header=First story", WaitForLog(mark, "online on 0/0"));
                 Assert.Contains(Log(mark), l => l.Contains("XPression: loaded project " + Path.Combine(server.ProjectFolder, "Played_st3.xpf")));
+                WaitForLog(mark, "online on 0/0 Crawl: ^story.header=Second story");
+            }
+            finally
+            {
+                Stop(server, client);
+            }
+        }
+
+        /// <summary>
+        /// A group plays a race's results page by page in one run; the next race starts it again.
+        /// </summary>
+        [Fact]
+        public void ScrollGroupsPlayTheirContentPageByPage()
+        {
+            var show = PlayedShow(server, "Scrolled");
+            server.Sql("INSERT IGNORE INTO rundown_topic (ID, name, itemTable) VALUES (903, 'races', 'elc_event');"
+                + "INSERT INTO elc_type (ID, name) VALUES (140, 'General');INSERT INTO elc_event (ID, name, typeID) VALUES (140, 'Vote', 140);"
+                + "INSERT INTO elc_office (ID, name) VALUES (140, 'Mayor'), (141, 'Reeve');INSERT INTO elc_candidate (ID, lastName) VALUES (140, 'A'), (141, 'B'), (142, 'C');"
+                + "INSERT INTO elc_contest (ID, eventID, officeID) VALUES (140, 140, 140), (141, 140, 141);"
+                + "INSERT INTO elc_choice (contestID, candidateID, votes) VALUES (140, 140, 42), (140, 141, 7), (141, 142, 5)");
+            server.Sql("UPDATE rundown_subtopic S, rundown R, `show` W SET S.topicID=903, S.subtopicID=140 WHERE W.ID=@p0 AND R.setID=W.rundown_setID AND S.rundownID=R.ID", show);
+            File.WriteAllText(Path.Combine(server.ProjectFolder, "Scrolled_st3.xpf"), "group Crawl\n  scene Item 1\n    object ^choice.votes\n");
+            var mark = LogMark();
+            var client = Client(server, true);
+            try
+            {
+                WaitForLog(mark, "started Crawl [Item: ^choice.votes=5]");
+                WaitForLog(LogMark(), "started Crawl [Item: ^choice.votes=42]");
+                var played = Log(mark).Where(l => l.Contains("XPression: started") || l.Contains("XPression: playing") || l.Contains("XPression: ended"))
+                    .Select(l => l.Substring(l.IndexOf("XPression: ") + 11).TrimEnd()).Take(7);
+                Assert.Equal(new[] { "started Crawl [Item: ^choice.votes=42]", "playing Crawl Item: ^choice.votes=42", "playing Crawl Item: ^choice.votes=7", "ended Crawl",
+                    "started Crawl [Item: ^choice.votes=5]", "playing Crawl Item: ^choice.votes=5", "ended Crawl" }, played);
             }
             finally
             {

@@ -80,7 +80,7 @@ namespace SuperTicker.PlayerClient
                 lock (dataLock)
                 {
                     var c = Data.FirstOrDefault();
-                    return (c != null) ? ((c.data != null) ? c.graphic : null) : null;
+                    return (c != null) ? ((c.data != null) ? c.scene : null) : null;
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace SuperTicker.PlayerClient
                     if (Count > 0)
                     {
                         int pc = 0;
-                        if (PopCount.TryGetValue(Data[0].graphic, out pc))
+                        if (PopCount.TryGetValue(Data[0].scene, out pc))
                         {
                             l = pc;
                         }

@@ -9,12 +9,15 @@ namespace SuperTicker.PlayerClient
 {
     /// <summary>
     /// One zone of a show's project: the graphics (scenes) that play in it, and the provider of
-    /// the zone's content from the rundown.
+    /// the zone's content from the rundown. It plays one scene at a time, the one that the front
+    /// item names; when that scene is done, the scene of the next item plays.
     /// </summary>
     public class Zone
     {
         private readonly IProject project;
         private readonly List<Scene> scenes = new List<Scene>();
+        private Scene current;
+        private int? outputIndex;
 
         public Zone(string name, IProject project, IDataAccess dataAccess)
         {
@@ -35,7 +38,11 @@ namespace SuperTicker.PlayerClient
             if (project.Scenes.TryGetValue(((string)name).ToLower(), out IScene impl))
             {
                 var scene = new Scene(impl);
-                scene.DoneEvent += (s, e) => Play(scene, null);
+                scene.DoneEvent += (s, e) =>
+                {
+                    if (outputIndex.HasValue && scene == current)
+                        Play(outputIndex);
+                };
                 scenes.Add(scene);
             }
             else
@@ -53,26 +60,37 @@ namespace SuperTicker.PlayerClient
             DataProvider.SetRundown((long)rundownId, zoneRundown);
         }
 
-        private bool Play(Scene scene, int? outputIndex)
+        /// <summary>
+        /// Puts the scene that the front item names on air, or the first scene when it names none
+        /// that the zone has.
+        /// </summary>
+        private bool Play(int? outputIndex)
         {
+            DataProvider.Refresh(false);
+            var name = DataProvider.TemplateName;
+            var scene = current = scenes.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)) ?? scenes.FirstOrDefault();
+            if (scene == null)
+                return false;
             scene.Setup(DataProvider);
             return scene.SetOnline(outputIndex, null);
         }
 
         public void SetOnline(int outputIndex, ManualResetEvent showCompleteEvent)
         {
-            foreach (var scene in scenes)
-                Play(scene, outputIndex);
+            this.outputIndex = outputIndex;
+            Play(outputIndex);
         }
 
         public void SetOffline()
         {
+            outputIndex = null;
             foreach (var scene in scenes)
                 scene.SetOffline();
         }
 
         public void Clear()
         {
+            outputIndex = null;
             foreach (var scene in scenes)
                 scene.Clear();
         }

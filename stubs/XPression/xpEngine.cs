@@ -55,8 +55,10 @@ namespace XPression
 
         public bool ClearFrameBufferLayer(int Index, int LayerIndex)
         {
-            foreach (var scene in projects.SelectMany(p => p.Online).Where(s => s.FrameBuffer == Index && s.Layer == LayerIndex).ToList())
-                scene.TakeOffline();
+            foreach (var project in projects)
+                lock (project.Online)
+                    foreach (var scene in project.Online.Where(s => s.FrameBuffer == Index && s.Layer == LayerIndex).ToList())
+                        scene.TakeOffline();
             Log($"cleared frame buffer {Index} layer {LayerIndex}");
             return true;
         }

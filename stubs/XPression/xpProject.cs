@@ -1,10 +1,12 @@
 // Stand-in for the Ross XPression renderer: a project, read from a plain text file of its own.
 // Each line names one item; "#" starts a comment:
-//   scene NAME       a top-level scene
+//   scene NAME       a top-level scene; "scene NAME 2" plays it for 2 seconds, then it goes
+//                    offline by itself (without a time it stays until it is taken off)
 //   group NAME       a top-level scene group; the indented "scene" lines after it are its scenes
 //   object NAME      a published text object of the scene above it (a name starting with "^"
 //                    takes its value from the content, e.g. "^story.header")
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -53,16 +55,20 @@ namespace XPression
                 if (parts.Length < 2)
                     continue;
                 var indented = char.IsWhiteSpace(line[0]);
+                var words = parts[1].Split(' ');
+                var seconds = parts[0] == "scene" && words.Length > 1 && double.TryParse(words.Last(), NumberStyles.Float, CultureInfo.InvariantCulture, out var time) ? time : 0;
+                if (seconds > 0)
+                    parts[1] = parts[1].Substring(0, parts[1].LastIndexOf(' ')).TrimEnd();
                 switch (parts[0])
                 {
                     case "group":
                         project.scenes.Add(scene = group = new xpSceneGroupClass(project, parts[1]));
                         break;
                     case "scene" when indented && group != null:
-                        group.Scenes.Add(scene = new xpSceneClass(project, parts[1]) { IsChild = true });
+                        group.Scenes.Add(scene = new xpSceneClass(project, parts[1]) { IsChild = true, Seconds = seconds });
                         break;
                     case "scene":
-                        project.scenes.Add(scene = new xpSceneClass(project, parts[1]));
+                        project.scenes.Add(scene = new xpSceneClass(project, parts[1]) { Seconds = seconds });
                         group = null;
                         break;
                     case "object" when scene != null:

@@ -1,14 +1,18 @@
 // Stand-in for the Ross XPression renderer: scenes, scene groups, their director and objects.
 // Putting a scene online, updating it, taking it offline or clearing it writes a log line with
-// the values of its objects.
+// the values of its objects. A scene with a play time goes offline by itself when the time is up,
+// and a group plays its scenes one after another, each for its own time.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace XPression
 {
     public interface xpScene : IxpScene
     {
+        event IxpSceneEvents_OnOnlineStateEventHandler OnOnlineState;
     }
 
     public interface xpSceneGroup : xpScene
@@ -18,6 +22,7 @@ namespace XPression
         void ClearScenes();
         bool AddScene(xpScene Scene);
         bool Start();
+        event IxpSceneGroupEvents_OnSceneStateEventHandler OnSceneState;
     }
 
     public interface xpSceneDirector : IxpSceneDirector
@@ -31,6 +36,8 @@ namespace XPression
     public class xpSceneClass : xpScene, xpSceneDirector
     {
         private static int lastId;
+        /// <summary>Counts the times the scene went on or off air; a timer of an earlier time does nothing.</summary>
+        private int airing;
 
         internal xpSceneClass(xpProjectClass project, string name)
         {
@@ -43,10 +50,14 @@ namespace XPression
         internal List<xpBaseObject> Objects { get; } = new List<xpBaseObject>();
         internal int FrameBuffer { get; private set; }
         internal int Layer { get; private set; }
+        /// <summary>The seconds the scene plays; 0 plays it until it is taken off.</summary>
+        internal double Seconds { get; set; }
+
+        public event IxpSceneEvents_OnOnlineStateEventHandler OnOnlineState;
 
         internal virtual xpSceneClass Copy()
         {
-            var copy = new xpSceneClass(ProjectImpl, Name) { IsChild = IsChild, Tag = Tag };
+            var copy = new xpSceneClass(ProjectImpl, Name) { IsChild = IsChild, Tag = Tag, Seconds = Seconds };
             copy.Objects.AddRange(Objects.Select(o => new xpBaseObjectClass(copy.Objects, o.Name)));
             return copy;
         }
@@ -55,8 +66,25 @@ namespace XPression
 
         internal void TakeOffline()
         {
+            Interlocked.Increment(ref airing);
             IsOnline = false;
-            ProjectImpl.Online.Remove(this);
+            lock (ProjectImpl.Online)
+                ProjectImpl.Online.Remove(this);
+        }
+
+        /// <summary>Runs the action after the seconds, unless the scene went on or off air since.</summary>
+        internal void After(double seconds, Action action)
+        {
+            var time = airing;
+            Task.Delay(TimeSpan.FromSeconds(seconds)).ContinueWith(_ => { if (time == airing) action(); });
+        }
+
+        /// <summary>The scene's time is up: it goes offline by itself.</summary>
+        internal void End()
+        {
+            xpEngineClass.Log($"ended {Name}");
+            TakeOffline();
+            OnOnlineState?.Invoke(this, OnlineState.osNone);
         }
 
         public string Name { get; set; }
@@ -75,9 +103,13 @@ namespace XPression
             xpEngineClass.Log($"{(IsOnline ? "updated" : "online")} on {FrameBufferIndex}/{LayerIndex} {Describe()}");
             FrameBuffer = FrameBufferIndex;
             Layer = LayerIndex;
-            if (!IsOnline)
-                ProjectImpl.Online.Add(this);
+            lock (ProjectImpl.Online)
+                if (!IsOnline)
+                    ProjectImpl.Online.Add(this);
             IsOnline = true;
+            Interlocked.Increment(ref airing);
+            if (Seconds > 0)
+                After(Seconds, End);
             return true;
         }
 
@@ -136,7 +168,7 @@ namespace XPression
 
         internal override xpSceneClass Copy()
         {
-            var copy = new xpSceneGroupClass(ProjectImpl, Name) { Tag = Tag };
+            var copy = new xpSceneGroupClass(ProjectImpl, Name) { Tag = Tag, Seconds = Seconds };
             copy.Scenes.AddRange(Scenes.Select(s => ((xpSceneClass)s).Copy()));
             return copy;
         }
@@ -144,6 +176,7 @@ namespace XPression
         internal override string Describe() => Name + " [" + string.Join("; ", Scenes.Select(s => ((xpSceneClass)s).Describe())) + "]";
 
         public override bool IsGroup => true;
+        public event IxpSceneGroupEvents_OnSceneStateEventHandler OnSceneState;
         public int SceneCount => Scenes.Count;
 
         public bool GetScene(int Index, out xpScene Scene)
@@ -164,7 +197,31 @@ namespace XPression
         public bool Start()
         {
             xpEngineClass.Log($"started {Describe()}");
+            After(0, PlayNext);
             return true;
+        }
+
+        /// <summary>
+        /// Plays the first scene of the group for its time, then takes it out and plays the next;
+        /// when none is left the group goes offline.
+        /// </summary>
+        private void PlayNext()
+        {
+            var scene = (xpSceneClass)Scenes.FirstOrDefault();
+            if (scene == null)
+            {
+                End();
+                return;
+            }
+            xpEngineClass.Log($"playing {Name} {scene.Describe()}");
+            OnSceneState?.Invoke(scene, (int)OnlineState.osOnline);
+            if (scene.Seconds > 0)
+                After(scene.Seconds, () =>
+                {
+                    Scenes.Remove(scene);
+                    OnSceneState?.Invoke(scene, (int)OnlineState.osNone);
+                    PlayNext();
+                });
         }
     }
 

@@ -54,7 +54,7 @@ namespace SuperTicker.RossClient
             }
         }
 
-        public int PopCount => ReadCount;
+        public virtual int PopCount => ReadCount;
 
         public bool IsOnline { get; private set; }
 
@@ -65,9 +65,20 @@ namespace SuperTicker.RossClient
         /// </summary>
         protected xpScene GetScene()
         {
-            if (scene == null)
-                project.GetSceneByName(Name, out scene, true);
+            if (scene == null && project.GetSceneByName(Name, out scene, true))
+                scene.OnOnlineState += OnOnlineState;
             return scene;
+        }
+
+        /// <summary>
+        /// The scene went offline: when it was not asked to, it is done.
+        /// </summary>
+        private void OnOnlineState(xpScene scene, OnlineState state)
+        {
+            if (state != OnlineState.osNone || !IsOnline)
+                return;
+            IsOnline = false;
+            DoneEvent?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -94,8 +105,8 @@ namespace SuperTicker.RossClient
                         dataProvider.Pop();
                     dataProvider.Refresh();
                 }
-                OnOnline(scene, framebufferIndex, layerOffset);
                 IsOnline = true;
+                OnOnline(scene, framebufferIndex, layerOffset);
                 return true;
             }, cancelSource.Token);
         }
@@ -159,7 +170,10 @@ namespace SuperTicker.RossClient
         {
             cancelSource.Cancel();
             if (IsOnline)
+            {
+                IsOnline = false;
                 GetScene()?.SetOffline();
+            }
         }
     }
 }

@@ -307,16 +307,54 @@ namespace SuperTicker.RossClient
                 obj.BoundingBox.Height > 0);
         }
 
+        /// <summary>
+        /// Takes the provider that the group's pages read, and starts over.
+        /// </summary>
+        public override bool Setup(IDataProvider dataProvider)
+        {
+            DataProvider = dataProvider;
+            OutOfData = false;
+            CurrentContentGroupId = null;
+            return base.Setup(dataProvider);
+        }
+
+        /// <summary>
+        /// The group's items are taken by its pages (QueueNext), not when it goes online.
+        /// </summary>
+        public override int PopCount => 0;
+
+        /// <summary>
+        /// When a page's last scene starts, the next page is queued; when it ends, the page's
+        /// template is free again.
+        /// </summary>
+        private void OnSceneState(xpScene scene, int state)
+        {
+            if ((scene.Tag & LastSceneMask) == 0)
+                return;
+            if (state == (int)OnlineState.osOnline)
+                QueueNext(GetScene() as xpSceneGroup);
+            else if (state == (int)OnlineState.osNone)
+                AvailableTemplates.Enqueue(Templates.First(t => t.Id == (scene.Tag & TemplateIdMask) >> 8));
+        }
+
         protected override void OnOnline(xpScene scene, int? framebufferIndex, int? layerOffset)
         {
-            if (scene is xpSceneGroup)
+            if (scene is xpSceneGroup group)
             {
-                // A group is brought online by this class itself and then started; other scenes go
-                // through the base class.
+                // A group is brought online by this class itself, with its first page queued
+                // afresh, and then started; other scenes go through the base class.
+                if (Templates.Count > 0)
+                {
+                    group.ClearScenes();
+                    AvailableTemplates = new Queue<TemplateGroup>(Templates);
+                }
+                group.OnSceneState -= OnSceneState;
+                group.OnSceneState += OnSceneState;
+                QueueNext(group);
                 scene.SetOnline(framebufferIndex ?? scene.DefaultFramebufferID, layerOffset ?? scene.DefaultFramebufferLayer);
                 scene.SceneDirector.Play(false, -1);
 
-                (scene as xpSceneGroup).Start();
+                group.Start();
 
             }
             else
