@@ -168,7 +168,7 @@ namespace XPression
 
         internal override xpSceneClass Copy()
         {
-            var copy = new xpSceneGroupClass(ProjectImpl, Name) { Tag = Tag, Seconds = Seconds };
+            var copy = new xpSceneGroupClass(ProjectImpl, Name) { Tag = Tag };
             copy.Scenes.AddRange(Scenes.Select(s => ((xpSceneClass)s).Copy()));
             return copy;
         }
