@@ -44,8 +44,10 @@ namespace Chameleon.API
             }
             catch (Exception ex)
             {
-                // Opening failed
+                // Opening failed: the client is let go and the cause reaches the caller
                 Console.WriteLine(ex.Message);
+                Abort();
+                throw;
             }            
         }
 

@@ -157,11 +157,15 @@ namespace NormeVex.Automation {
         /// Disconnect from the serial port
         /// </summary>
         private void doDisconnect() {
-            if (portController != null) {
-                portController.DataReceived -= ReceivePortData;
-                portController.Close();
-                portController.Dispose();
-                portController = null;
+            // Taken under the receive handler's lock, so a handler running on the port's event
+            // thread never reads a closed or disposed port.
+            lock (portLock) {
+                if (portController != null) {
+                    portController.DataReceived -= ReceivePortData;
+                    portController.Close();
+                    portController.Dispose();
+                    portController = null;
+                }
             }
         }
 
@@ -181,8 +185,8 @@ namespace NormeVex.Automation {
             ErrorLog.Log( ErrorLogType.Debug, "SerialPortMonitor", "Received Data." );
             lock (portLock) {
                 // BytesToRead is read under the lock, so a disconnect between events leaves
-                // nothing to read.
-                if (portController != null && portController.BytesToRead > 0) {
+                // nothing to read, and a port not yet opened by a reconnect is skipped.
+                if (portController != null && portController.IsOpen && portController.BytesToRead > 0) {
                     // Reads what is buffered now; a message may arrive spread over several events.
                     var bytes = new byte[portController.BytesToRead];
                     portController.Read( bytes, 0, bytes.Length );

@@ -110,13 +110,13 @@ namespace NormeVex.Automation {
         /// </summary>
         private void doConnect() {
             if (TcpSettings.ServerMode) {
-                if (tcpServer == null) {
+                if (tcpServer == null || !tcpServer.IsRunning) {
                     // The server is built new on each start and dropped on stop, so handlers are
                     // never attached twice.
                     tcpServer = new BLTcpServer( 0 );
                     tcpServer.DataAvailable += ReceivePortData;
-                    // A port that fails to open leaves tcpServer set, so IsRunning reads false but
-                    // a later start will not build a new server until Stop clears it.
+                    // A port that fails to open leaves tcpServer set but not running, so
+                    // IsRunning reads false and a later start builds a new server.
                     if (tcpServer.Start( TcpSettings.Port )) {
                         UpdateStatus( $"Listening on port {TcpSettings.Port}..." );
                     } else

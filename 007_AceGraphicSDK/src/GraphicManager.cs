@@ -46,10 +46,11 @@ namespace Ace.GraphicSDK
         public static bool SaveProject(IProject project, string filename)
         {
             // Returns false without writing when no directory can be taken from the path;
-            // otherwise the folder tree is created first so a new location can be saved to.
+            // otherwise the folder tree is created first so a new location can be saved to. A
+            // bare file name is saved to the working folder.
             var dir = Path.GetDirectoryName(filename);
             if (dir == null) return false;
-            Directory.CreateDirectory(dir);
+            if (dir.Length > 0) Directory.CreateDirectory(dir);
             var serialize = new Serialization.Project(project);
             return serialize.Serialize(filename);
         }

@@ -62,16 +62,16 @@ namespace SuperTicker.PlayerClient
             {
                 if (response != null)
                 {
-                    // Content types are compared exactly, so a type carrying a charset parameter
-                    // such as "application/json; charset=utf-8" fails the JSON, octet-stream and
-                    // text checks and the query returns null.
-                    if (response.ContentType == "application/json")
+                    // Content types are compared without their parameters, so
+                    // "application/json; charset=utf-8" reads as JSON.
+                    var contentType = response.ContentType.Split(';')[0].Trim();
+                    if (contentType == "application/json")
                         return JsonConvert.DeserializeObject<ExpandoObject>(ReadResponse(response), new JsonSerializerSettings() { ContractResolver = new CamelCasePropertyNamesContractResolver(), Formatting = Newtonsoft.Json.Formatting.Indented });
-                    else if (response.ContentType == "application/octet-stream" || response.ContentType.StartsWith("image/") || response.ContentType.StartsWith("video/"))
+                    else if (contentType == "application/octet-stream" || contentType.StartsWith("image/") || contentType.StartsWith("video/"))
                         return ReadBinaryResponse(response);
-                    else if (response.ContentType == "text/plain")
+                    else if (contentType == "text/plain")
                         return ReadResponse(response).ToString();
-                    else if (response.ContentType == "text/html")
+                    else if (contentType == "text/html")
                         return null;
                 }
             }
@@ -89,7 +89,7 @@ namespace SuperTicker.PlayerClient
                 if (userName != null || password != null)
                     webRequest.Credentials = new NetworkCredential(userName, password);
 
-                webRequest.ContentType = "GET";
+                webRequest.Method = "GET";
 
                 // Any failure, including a non-success HTTP status that makes GetResponse throw,
                 // is logged and turned into a null response.
@@ -120,9 +120,8 @@ namespace SuperTicker.PlayerClient
                     webRequest.ContentType = "application/json";
                     webRequest.ContentLength = byteArray.Length;
 
-                    Stream dataStream = webRequest.GetRequestStream();
-                    dataStream.Write(byteArray, 0, byteArray.Length);
-                    dataStream.Close();
+                    using (Stream dataStream = webRequest.GetRequestStream())
+                        dataStream.Write(byteArray, 0, byteArray.Length);
                 }
 
                 if (userName != null || password != null)

@@ -118,17 +118,21 @@ namespace SuperTicker.PlayerClient
         {
             // Switching rundown resets every locator field so the first request starts at the
             // beginning of the new set. shuffleIgnore is not cleared here; the next response that
-            // carries a locator replaces or clears it.
-            this.setId = setId;
-            this.topicId = null;
-            topicIndex = -1;
-            recordIndex = -1;
-            subrecordIndex = -1;
-            segmentFilled = 0;
-            topicStartIndices.Clear();
-            lock (dataLock)
+            // carries a locator replaces or clears it. The reset waits for a fetch in flight, so
+            // its items and positions for the old set do not land after it.
+            lock (refreshLock)
             {
-                Data.Clear();
+                this.setId = setId;
+                this.topicId = null;
+                topicIndex = -1;
+                recordIndex = -1;
+                subrecordIndex = -1;
+                segmentFilled = 0;
+                topicStartIndices.Clear();
+                lock (dataLock)
+                {
+                    Data.Clear();
+                }
             }
 
             // Synchronous so the first item is queued before this method returns.
@@ -380,9 +384,8 @@ namespace SuperTicker.PlayerClient
             {
                 if (Data.Count > 0)
                 {
-                    // The front item must have a data part here, since its type is read for the
-                    // log message.
-                    BLSoft.ErrorLog.Log(BLSoft.ErrorLogType.MESSAGE, string.Format("Removing data: {0}", Data[0].data.type));
+                    // An item without a data part is logged with no type.
+                    BLSoft.ErrorLog.Log(BLSoft.ErrorLogType.MESSAGE, string.Format("Removing data: {0}", Data[0].data?.type));
                     Data.RemoveAt(0);
                 }
             }

@@ -73,7 +73,7 @@ namespace SuperTicker.PlayerClient
 
         private bool CheckShows { get; set; }
 
-        private static object checkShowsLock = new object();
+        private object checkShowsLock = new object();
 
         /// <summary>
         /// The first call queries the default endpoint; later calls use showchange. The abort check
@@ -82,8 +82,8 @@ namespace SuperTicker.PlayerClient
         private void CheckShow(WaitHandle abortEvent, bool wait)
         {
             ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.CheckShow");
-            // Shares the lock with ApplyShow, so a polled show and an applied show are never set
-            // on the player at the same time.
+            // Shares this engine's lock with its ApplyShow, so a polled show and an applied show are
+            // never set on the player at the same time; other engines do not wait on it.
             lock (checkShowsLock)
             {
                 if (this.CheckShows && playerImpl != null)
@@ -246,6 +246,8 @@ namespace SuperTicker.PlayerClient
                     {
                         ErrorLog.Log(ErrorLogType.Info, $"Found engine: {engine.Value.Name}");
                         playerImpl = new PlayerControl(this.DataAccess, engine.Value);
+                        // A start after a stop finds the handler still on the shared engine.
+                        engine.Value.OnGpi -= Engine_OnGpi;
                         engine.Value.OnGpi += Engine_OnGpi;
                         break;
                     }
@@ -302,18 +304,19 @@ namespace SuperTicker.PlayerClient
             RaiseStatusChange("Graphic Engine stopped.", "No details.");
 
             // Signalled before Join so the polling loop exits; Join still waits for an in-flight
-            // query to return.
+            // query to return, and the player is disposed only once the thread is done with it.
             abortEvent.Set();
             this.SetOffline(false);
-            if (playerImpl != null)
-            {
-                playerImpl.Dispose();
-            }
-
             if (taskThread != null)
             {
                 taskThread.Join();
                 taskThread = null;
+            }
+
+            if (playerImpl != null)
+            {
+                playerImpl.Dispose();
+                playerImpl = null;
             }
         }
 
@@ -323,15 +326,16 @@ namespace SuperTicker.PlayerClient
             {
                 if (playerImpl != null)
                 {
-                    // Listeners hear the on-air change before the player call, and hear it even if
-                    // that call throws, since all exceptions are swallowed.
-                    RaiseOnlineStatusChange(true);
+                    // Listeners hear the on-air change after the player call, so not when it
+                    // throws; the exception is logged.
                     using (FunctionTimer func = new FunctionTimer("SetOnline"))
                         playerImpl.SetOnline(ReadSettings().DeviceIndex, async);
+                    RaiseOnlineStatusChange(true);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                ErrorLog.Log("SetOnline", ex);
             }
         }
 

@@ -13,6 +13,11 @@ namespace SuperTicker.PlayerClient
         IDataAccess dataAccess;
         IEngine engine;
 
+        // Going on and off air and switching shows run one at a time, and background calls run in
+        // the order they were made.
+        private readonly object stateLock = new object();
+        private Task pending = Task.FromResult(true);
+
         public PlayerControl(IDataAccess dataAccess, IEngine engine)
         {
             this.dataAccess = dataAccess;
@@ -23,23 +28,26 @@ namespace SuperTicker.PlayerClient
 
         public void Dispose()
         {
-            // Each show's Project is disposed together with the show.
-            if (CurrentShow != null)
+            lock (stateLock)
             {
-                CurrentShow.Project.Dispose();
-                CurrentShow.Dispose();
-                CurrentShow = null;
-            }
+                // Each show's Project is disposed together with the show.
+                if (CurrentShow != null)
+                {
+                    CurrentShow.Project.Dispose();
+                    CurrentShow.Dispose();
+                    CurrentShow = null;
+                }
 
-            if (NextShow != null)
-            {
-                NextShow.Project.Dispose();
-                NextShow.Dispose();
-                NextShow = null;
-            }
+                if (NextShow != null)
+                {
+                    NextShow.Project.Dispose();
+                    NextShow.Dispose();
+                    NextShow = null;
+                }
 
-            engine.Dispose();
-            engine = null;
+                engine.Dispose();
+                engine = null;
+            }
         }
 
         public void ResetRundown()
@@ -80,37 +88,40 @@ namespace SuperTicker.PlayerClient
         {
             ErrorLog.Log(ErrorLogType.BUFFER, "PlayerControl.ApplyNextShow");
 
-            bool wasOnline = IsOnline;
-
-            Show oldShow = CurrentShow;
-
-            // A take-over applies only when both shows share the same Project instance (reference
-            // equality); the new show then inherits the running state instead of being cycled
-            // offline and online.
-            bool isTakeOver = (CurrentShow != null && NextShow != null && CurrentShow.Project == NextShow.Project);
-
-            if (CurrentShow != null && !isTakeOver)
-                CurrentShow.SetOffline();
-
-            CurrentShow = NextShow;
-            NextShow = null;
-
-            // Only a show that was switched to goes online, and only if output was online before;
-            // a taken-over show keeps its state through TakeOver.
-            if (wasOnline && CurrentShow != null && !isTakeOver)
-                CurrentShow.SetOnline(deviceIndex);
-
-            if (isTakeOver)
-                CurrentShow.TakeOver(oldShow);
-
-            if (oldShow != null)
+            lock (stateLock)
             {
-                // The old show is cleared only when its output is not being handed over, so a
-                // take-over leaves the shared output on air.
-                if (!isTakeOver)
-                    oldShow.Clear();
+                bool wasOnline = IsOnline;
 
-                oldShow.Dispose();
+                Show oldShow = CurrentShow;
+
+                // A take-over applies only when both shows share the same Project instance (reference
+                // equality); the new show then inherits the running state instead of being cycled
+                // offline and online.
+                bool isTakeOver = (CurrentShow != null && NextShow != null && CurrentShow.Project == NextShow.Project);
+
+                if (CurrentShow != null && !isTakeOver)
+                    CurrentShow.SetOffline();
+
+                CurrentShow = NextShow;
+                NextShow = null;
+
+                // Only a show that was switched to goes online, and only if output was online before;
+                // a taken-over show keeps its state through TakeOver.
+                if (wasOnline && CurrentShow != null && !isTakeOver)
+                    CurrentShow.SetOnline(deviceIndex);
+
+                if (isTakeOver)
+                    CurrentShow.TakeOver(oldShow);
+
+                if (oldShow != null)
+                {
+                    // The old show is cleared only when its output is not being handed over, so a
+                    // take-over leaves the shared output on air.
+                    if (!isTakeOver)
+                        oldShow.Clear();
+
+                    oldShow.Dispose();
+                }
             }
 
             return true;
@@ -126,20 +137,24 @@ namespace SuperTicker.PlayerClient
         {
             if (async)
             {
-                // Returns true at once; the real result and any exception stay in the discarded
+                // Returns true at once; the real result and any exception stay in the queued
                 // task.
-                Task.Run(() => { return SetOnline(outputIndex, false); });
+                lock (stateLock)
+                    pending = pending.ContinueWith(t => SetOnline(outputIndex, false), TaskScheduler.Default);
                 return true;
             }
 
-            // Already online: the current show is not set online a second time.
-            if (IsOnline)
-                return true;
+            lock (stateLock)
+            {
+                // Already online: the current show is not set online a second time.
+                if (IsOnline)
+                    return true;
 
-            IsOnline = true;
+                IsOnline = true;
 
-            if (CurrentShow != null)
-                CurrentShow.SetOnline(outputIndex);
+                if (CurrentShow != null)
+                    CurrentShow.SetOnline(outputIndex);
+            }
 
             return true;
         }
@@ -148,14 +163,18 @@ namespace SuperTicker.PlayerClient
         {
             if (async)
             {
-                Task.Run(() => { return SetOffline(false); });
+                lock (stateLock)
+                    pending = pending.ContinueWith(t => SetOffline(false), TaskScheduler.Default);
                 return true;
             }
 
-            IsOnline = false;
+            lock (stateLock)
+            {
+                IsOnline = false;
 
-            if (CurrentShow != null)
-                CurrentShow.SetOffline();
+                if (CurrentShow != null)
+                    CurrentShow.SetOffline();
+            }
 
             return true;
         }
@@ -164,14 +183,18 @@ namespace SuperTicker.PlayerClient
         {
             if (async)
             {
-                Task.Run(() => { return Clear(false); });
+                lock (stateLock)
+                    pending = pending.ContinueWith(t => Clear(false), TaskScheduler.Default);
                 return true;
             }
 
-            IsOnline = false;
+            lock (stateLock)
+            {
+                IsOnline = false;
 
-            if (CurrentShow != null)
-                CurrentShow.Clear();
+                if (CurrentShow != null)
+                    CurrentShow.Clear();
+            }
 
             return true;
         }

@@ -62,23 +62,25 @@ namespace SuperTicker.PlayerClient
             if (rundown.id == null || rundown.zones == null)
                 return false;
 
-            // A rundown whose id equals the stored one counts as already applied and leaves the
+            // A rundown whose id equals the stored one's counts as already applied and leaves the
             // zones untouched.
-            if (Rundown == rundown.id)
+            if (Rundown != null && Rundown.id == rundown.id)
                 return true;
 
+            // The rundown lists its zones by name, as RefreshZones reads them.
+            List<dynamic> zones = rundown.zones;
             foreach (KeyValuePair<string, Zone> zone in this.Project.Zones)
             {
-                dynamic zoneRundown = rundown.zones[zone.Key];
+                dynamic zoneRundown = zones.FirstOrDefault(x => x.name.Equals(zone.Key));
                 if (zoneRundown != null)
                 {
                     zone.Value.ApplyRundown(rundown.id, zoneRundown.link);
                 }
             }
 
-            // After a change only the rundown id is stored, replacing the full rundown loaded at
-            // creation.
-            this.Rundown = rundown.id;
+            // After a change the new rundown replaces the one loaded at creation, so RefreshZones
+            // reads its zones.
+            this.Rundown = rundown;
 
             return true;
         }

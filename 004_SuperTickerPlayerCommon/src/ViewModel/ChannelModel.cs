@@ -27,9 +27,7 @@ namespace SuperTicker.Player.Common.ViewModel
 		/// </summary>
 		public ChannelModel(IDictionary<string, object> data)
 		{
-			// Convert.ToInt32 throws OverflowException for ids outside the Int32 range, even
-			// though Id is a long.
-			Id = Convert.ToInt32(data["id"]);
+			Id = Convert.ToInt64(data["id"]);
 			Name = data["name"] as string;
 		}
 

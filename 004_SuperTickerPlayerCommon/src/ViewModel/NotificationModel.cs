@@ -174,6 +174,7 @@ namespace SuperTicker.Player.Common.ViewModel
                 }
                 if (AboutOkImage != null) about.SetBtnOKImage(AboutOkImage);
                 about.ShowDialog();
+                about.Dispose();
             }
         }
     }

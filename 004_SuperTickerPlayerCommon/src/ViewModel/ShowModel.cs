@@ -31,9 +31,7 @@ namespace SuperTicker.Player.Common.ViewModel
 		/// </summary>
 		public ShowModel(IDictionary<string, object> data)
 		{
-			// Convert.ToInt32 throws OverflowException for ids outside the Int32 range, even
-			// though Id is a long.
-			Id = Convert.ToInt32(data["showId"]);
+			Id = Convert.ToInt64(data["showId"]);
 			Name = data["showName"] as string;
 			Project = data["projectName"] as string;
 			Rundown = data["rundownName"] as string;

@@ -14,6 +14,8 @@ namespace Ace.GraphicSDK.Serialization
 
         public Font()
         {
+            // -1 means no id yet; Project.Deserialize assigns one from the project counter.
+            Id = -1;
         }
 
         public Font(IFont initialObj)

@@ -181,6 +181,8 @@ namespace Ace.GraphicSDK.Serialization
 
 		public Material()
 		{
+			// -1 means no id yet; Project.Deserialize assigns one from the project counter.
+			Id = -1;
 		}
 
 		public Material(IMaterial initialObj)

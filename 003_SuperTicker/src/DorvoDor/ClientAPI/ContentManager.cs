@@ -72,12 +72,13 @@ namespace SuperTicker.ClientAPI
                     }
                     else
                     {
-                        // On the first missing segment newVal is stored under the previous
-                        // segment's name, not the missing one, and the walk stops.
+                        // On the first missing segment newVal is stored under that segment's name
+                        // in the current level, and the walk stops. A level that is not a
+                        // dictionary takes nothing.
+                        targetRecord = groupDict;
+                        targetProp = currProp;
                         group = newVal;
-                        // If the current level is not a dictionary, groupDict is null and this
-                        // call throws.
-                        groupDict.Add(targetProp, group);
+                        groupDict?.Add(targetProp, group);
                         break;
                     }
                 }
@@ -110,8 +111,8 @@ namespace SuperTicker.ClientAPI
             var groupGuid = GetGroupId(firstRec);
             var index = 0;
             // Group 6 holds the last index digits in brackets, so "^people[3]" gives 3.
-            Match propMatch = Regex.Match(key, "(^\\^)(!)?(\\w+)((\\[([0-99]{2}|[0-99]{1})+\\])+)?");
-            Regex recordPropRegex = new Regex("\\.([\\w ]+)((\\[([0-99]{2}|[0-99]{1})+\\])*)?");
+            Match propMatch = Regex.Match(key, "(^\\^)(!)?(\\w+)((\\[(\\d+)\\])+)?");
+            Regex recordPropRegex = new Regex("\\.([\\w ]+)((\\[(\\d+)\\])*)?");
 
             if (propMatch.Success)
             {
@@ -168,6 +169,11 @@ namespace SuperTicker.ClientAPI
                             var matches = recordPropRegex.Matches(key);
                             if (matches.Count > 0)
                             {
+                                // A list-valued group first takes its bracket index, so
+                                // "^people[1].name" reads the second entry's name.
+                                if (isArrayProp && match is System.Collections.IList)
+                                    match = match.Count > rowIndex ? match[rowIndex] : null;
+
                                 for (int i = 0; match != null && i < matches.Count; ++i)
                                 {
                                     Match m = matches[i];
@@ -183,9 +189,8 @@ namespace SuperTicker.ClientAPI
                                     }
 
                                     var matchData = match as IDictionary<string, dynamic>;
-                                    // This assumes every level is a dictionary; a scalar reached
-                                    // mid-path throws here.
-                                    if (matchData.ContainsKey(propName))
+                                    // A level that is not a dictionary has no such field.
+                                    if (matchData != null && matchData.ContainsKey(propName))
                                     {
                                         match = matchData[propName];
 
@@ -238,7 +243,7 @@ namespace SuperTicker.ClientAPI
                 {
                     // With "!" the result becomes a boolean that is true for null or false values,
                     // so "^!flag" inverts the flag.
-                    result = (result == null) || (result == false);
+                    result = (result == null) || object.Equals(result, false);
                 }
 
                 return result;

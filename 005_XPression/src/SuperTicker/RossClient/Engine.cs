@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Runtime.InteropServices.ComTypes;
@@ -77,7 +78,8 @@ namespace SuperTicker.RossClient
 
         /// <summary>
         /// The engine project is looked up by the IProject Id (the file name without extension);
-        /// the wrapper is disposed only when the engine still knows that project.
+        /// the wrapper is disposed and dropped from the cache only when the engine still knows that
+        /// project, so a later GetProject for its path builds it anew.
         /// </summary>
         public bool UnloadProject(IProject projectToUnload)
         {
@@ -85,6 +87,8 @@ namespace SuperTicker.RossClient
             if (XPression.GetProjectByName(projectToUnload.Id, out project))
             {
                 projectToUnload.Dispose();
+                foreach (var path in Projects.Where(x => x.Value == projectToUnload).Select(x => x.Key).ToList())
+                    Projects.Remove(path);
                 return XPression.RemoveProject(project);
             }
 

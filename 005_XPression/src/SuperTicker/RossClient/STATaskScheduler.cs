@@ -170,9 +170,12 @@ namespace SuperTicker.RossClient
                 long count = Interlocked.Read(ref idleThreads);
                 if (_tasks.Count > 50)
                 {
-                    if (DateTime.Now.Subtract(lastThreadAdded).TotalSeconds > 2) //Limit add thread to once every 2 seconds
+                    lock (_threads)
                     {
-                        AddThread();
+                        if (DateTime.Now.Subtract(lastThreadAdded).TotalSeconds > 2) //Limit add thread to once every 2 seconds
+                        {
+                            AddThread();
+                        }
                     }
                 }
 
@@ -191,7 +194,10 @@ namespace SuperTicker.RossClient
         /// </summary>
         protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
-            return _threads.Contains(Thread.CurrentThread) && TryExecuteTask(task);
+            bool own;
+            lock (_threads)
+                own = _threads.Contains(Thread.CurrentThread);
+            return own && TryExecuteTask(task);
         }
 
         public override int MaximumConcurrencyLevel

@@ -152,6 +152,12 @@ namespace SuperTicker.Player.Common.ViewModel
 
         public override void Dispose()
         {
+            BackingStore.OnOnlineCommand -= BackingStore_OnOnlineCommand;
+            BackingStore.OnOfflineCommand -= BackingStore_OnOfflineCommand;
+            BackingStore.OnClearCommand -= BackingStore_OnClearCommand;
+            BackingStore.OnResetCommand -= BackingStore_OnResetCommand;
+            BackingStore.OnShowChangeCommand -= BackingStore_OnShowChangeCommand;
+
             if (clientImpl != null)
             {
                 clientImpl.Dispose();

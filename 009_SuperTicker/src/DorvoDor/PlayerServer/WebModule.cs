@@ -49,7 +49,7 @@ namespace SuperTicker.PlayerServer
                     if (showData != null)
                         return Instance.ReturnObjectAsJson(showData);
                     else
-                        return Instance.ReturnText($"No show found with ID: {(long?)Request.Query.id}.");
+                        return Instance.ReturnText(Request.Query.id != null ? $"No show found with ID: {(long?)Request.Query.id}." : $"No show found with code: {(string)Request.Query.code}.");
                 }
                 else
                     return Instance.ReturnObjectAsJson(CurrentInstance.GetAllShows(Request));

@@ -288,6 +288,7 @@ namespace SuperTicker.PlayerServer.Core
                     {
                         //Get the mime-type
                         mimeType = response.ContentType;
+                        response.Close();
                     }
                 }
             }

@@ -134,8 +134,8 @@ namespace SuperTicker.PlayerServer.Core
                 var newStart = realStart + start;
                 // The new length never exceeds what is left of the handler's own window after
                 // skipping start, nor the per-topic cap. If start is larger than realLength the
-                // result is negative.
-                var newLength = Math.Min(realLength - start, queryLength);
+                // result is 0.
+                var newLength = Math.Max(0, Math.Min(realLength - start, queryLength));
 
                 // This replaces every identical "LIMIT a, b" text in the command, including any
                 // inside subqueries, not only the match.
@@ -156,8 +156,8 @@ namespace SuperTicker.PlayerServer.Core
                     var newStart = start;
                     // A single-number LIMIT is a row count, so it becomes "LIMIT start, min(count
                     // - start, queryLength)". Example: LIMIT 30 with start 10 and queryLength 25
-                    // becomes LIMIT 10, 20.
-                    var newLength = Math.Min(existingLength - start, queryLength);
+                    // becomes LIMIT 10, 20; a start past the count gives no rows.
+                    var newLength = Math.Max(0, Math.Min(existingLength - start, queryLength));
 
                     command.Replace($"LIMIT {existingLength}", $"LIMIT {newStart}, {newLength}");
                 }

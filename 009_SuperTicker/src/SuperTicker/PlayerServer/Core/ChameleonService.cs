@@ -13,7 +13,7 @@ namespace SuperTicker.PlayerServer.Core
 {
 	/// <summary>
 	/// One instance serves every client and calls can arrive concurrently, so the loaded graphics
-	/// and projects lists are shared across callers.
+	/// and projects lists are shared across callers and read and changed under RegistryLock.
 	/// </summary>
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, 
 		ConcurrencyMode = ConcurrencyMode.Multiple, 
@@ -27,6 +27,7 @@ namespace SuperTicker.PlayerServer.Core
 	    protected WeakReference<Instance> _instance;
 	    private ServiceHost _serviceHost;
 	    public IChameleonCallback Callback;
+	    internal static readonly object RegistryLock = new object();
 
 	    public ChameleonService(Instance instance, string endpoint, int port)
 	    {
@@ -130,28 +131,31 @@ namespace SuperTicker.PlayerServer.Core
 
             try
             {
-                // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC IMPLICIT LOAD.
-                var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
-                // A graphic that is not yet tracked is only recorded when it stays on air; a
-                // one-shot show is sent to viewers but never enters the registry.
-                if(graphic==null)
+                lock (RegistryLock)
                 {
-                    if (keepOnline)
+                    // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC IMPLICIT LOAD.
+                    var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
+                    // A graphic that is not yet tracked is only recorded when it stays on air; a
+                    // one-shot show is sent to viewers but never enters the registry.
+                    if(graphic==null)
                     {
-                        graphic = new Tuple<string, string, IDictionary<string, TagData>, IDictionary<string, string>, bool>(projectName, templateName, tags, aliases, keepOnline);
-                        Instance.LoadedGraphics.Add(graphic);
+                        if (keepOnline)
+                        {
+                            graphic = new Tuple<string, string, IDictionary<string, TagData>, IDictionary<string, string>, bool>(projectName, templateName, tags, aliases, keepOnline);
+                            Instance.LoadedGraphics.Add(graphic);
+                        }
                     }
-                }
-                else
-                {
-                    // Incoming tags are merged over the stored ones, so tags missing from this
-                    // call keep their earlier values. A null tags dictionary throws and the
-                    // command is not sent.
-                    if (keepOnline)
-                        foreach ( var kvp in tags )
-                            graphic.Item3[kvp.Key] = kvp.Value;
                     else
-                        Instance.LoadedGraphics.Remove(graphic);
+                    {
+                        // Incoming tags are merged over the stored ones, so tags missing from this
+                        // call keep their earlier values. A null tags dictionary throws and the
+                        // command is not sent.
+                        if (keepOnline)
+                            foreach ( var kvp in tags )
+                                graphic.Item3[kvp.Key] = kvp.Value;
+                        else
+                            Instance.LoadedGraphics.Remove(graphic);
+                    }
                 }
 
 	            Instance.AddCommand("online",
@@ -164,8 +168,9 @@ namespace SuperTicker.PlayerServer.Core
 	                    keepOnline = keepOnline,
 	                });
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ErrorLog.Log("ChameleonAPI.SetOnline", e);
             }
         }
         
@@ -178,10 +183,13 @@ namespace SuperTicker.PlayerServer.Core
 
 	        try
 	        {
-	            // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC OFFLINE.
-	            var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
-	            if (graphic != null)
-	                Instance.LoadedGraphics.Remove(graphic);
+	            lock (RegistryLock)
+	            {
+	                // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC OFFLINE.
+	                var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
+	                if (graphic != null)
+	                    Instance.LoadedGraphics.Remove(graphic);
+	            }
 
 	            Instance.AddCommand("offline",
 	                new
@@ -190,8 +198,9 @@ namespace SuperTicker.PlayerServer.Core
 	                    templateName = templateName,
 	                });
 	        }
-	        catch (Exception)
+	        catch (Exception e)
 	        {
+	            ErrorLog.Log("ChameleonAPI.SetOffline", e);
 	        }
 	    }
 
@@ -204,31 +213,35 @@ namespace SuperTicker.PlayerServer.Core
 
 	        try
 	        {
-	            // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC UPDATE.
-	            var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
-	            // An update for an untracked graphic registers it as on air with no aliases, so
-	            // later updates to it convert tags without aliases.
-	            if (graphic==null)
+	            lock (RegistryLock)
 	            {
-	                graphic = new Tuple<string, string, IDictionary<string, TagData>, IDictionary<string, string>, bool>(projectName, templateName, tags, null, true);
-	                Instance.LoadedGraphics.Add(graphic);
-	            }
-	            else
-	            {
-                    foreach (var kvp in tags)
-                        graphic.Item3[kvp.Key] = kvp.Value;                   
-	            }
-                
-	            Instance.AddCommand("update",
-	                new
+	                // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC UPDATE.
+	                var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
+	                // An update for an untracked graphic registers it as on air with no aliases, so
+	                // later updates to it convert tags without aliases.
+	                if (graphic==null)
 	                {
-	                    projectName = projectName,
-	                    templateName = templateName,
-	                    tags = ConvertTags(tags, graphic.Item4),
-	                });
+	                    graphic = new Tuple<string, string, IDictionary<string, TagData>, IDictionary<string, string>, bool>(projectName, templateName, tags, null, true);
+	                    Instance.LoadedGraphics.Add(graphic);
+	                }
+	                else
+	                {
+                        foreach (var kvp in tags)
+                            graphic.Item3[kvp.Key] = kvp.Value;                   
+	                }
+                
+	                Instance.AddCommand("update",
+	                    new
+	                    {
+	                        projectName = projectName,
+	                        templateName = templateName,
+	                        tags = ConvertTags(tags, graphic.Item4),
+	                    });
+	            }
 	        }
-	        catch (Exception)
+	        catch (Exception e)
 	        {
+	            ErrorLog.Log("ChameleonAPI.Update", e);
 	        }
         }
 
@@ -241,10 +254,13 @@ namespace SuperTicker.PlayerServer.Core
 
 	        try
 	        {
-	            // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC CLEAR.
-	            var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
-	            if (graphic != null)
-	                Instance.LoadedGraphics.Remove(graphic);
+	            lock (RegistryLock)
+	            {
+	                // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC CLEAR.
+	                var graphic = Instance.LoadedGraphics.FirstOrDefault(x => x.Item1 == projectName && x.Item2 == templateName);
+	                if (graphic != null)
+	                    Instance.LoadedGraphics.Remove(graphic);
+	            }
                 
                 Instance.AddCommand("clear",
                     new
@@ -253,8 +269,9 @@ namespace SuperTicker.PlayerServer.Core
                         templateName = templateName,
                     });
 	        }
-	        catch (Exception)
+	        catch (Exception e)
 	        {
+	            ErrorLog.Log("ChameleonAPI.Clear", e);
 	        }
 	    }
 
@@ -276,8 +293,11 @@ namespace SuperTicker.PlayerServer.Core
 
         	try
         	{
-	            // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC CLEAR.
-	        	Instance.LoadedGraphics.RemoveAll(x => projectNames.Contains(x.Item1));
+	            lock (RegistryLock)
+	            {
+	                // UPDATE LOADED GRAPHICS REGISTRY WITH GRAPHIC CLEAR.
+	            	Instance.LoadedGraphics.RemoveAll(x => projectNames.Contains(x.Item1));
+	            }
 
                 Instance.AddCommand("clearall",
                     new
@@ -286,8 +306,9 @@ namespace SuperTicker.PlayerServer.Core
                         animate = animate,
                     });
         	}
-        	catch (Exception)
+        	catch (Exception e)
         	{
+        	    ErrorLog.Log("ChameleonAPI.ClearAll", e);
         	}
         }
 
@@ -361,10 +382,13 @@ namespace SuperTicker.PlayerServer.Core
 		    // The lazy sequence is evaluated once here so the registry and the command hold the
 		    // same list.
 		    var loaded = projectNames as string[] ?? projectNames.ToArray();
-		    Instance.LoadedProjects.AddRange(loaded);
-            // Duplicates are removed by building a new list, so LoadedProjects keeps each name
-            // once.
-            Instance.LoadedProjects = Instance.LoadedProjects.Distinct().ToList();
+		    lock (RegistryLock)
+		    {
+		        Instance.LoadedProjects.AddRange(loaded);
+                // Duplicates are removed by building a new list, so LoadedProjects keeps each name
+                // once.
+                Instance.LoadedProjects = Instance.LoadedProjects.Distinct().ToList();
+		    }
 
             dynamic output = new CustomDynamic();
 		    output.projects = loaded;
@@ -392,14 +416,17 @@ namespace SuperTicker.PlayerServer.Core
 
 			// REMOVE ALL RELEVANT LOADED GRAPHICS.
 			var loaded = projectNames as string[] ?? projectNames.ToArray();
-            // Graphics are dropped only for projects that were registered as loaded, but the
-            // unload command lists every name passed in.
-            foreach (var project in loaded)
+            // Graphics are dropped for every project named, also one whose graphics were put
+            // online without an explicit load, and the unload command lists every name passed in.
+            lock (RegistryLock)
             {
-                if (Instance.LoadedProjects.Contains(project))
+                foreach (var project in loaded)
                 {
                     Instance.LoadedGraphics.RemoveAll(x => x.Item1 == project);
-                    Instance.LoadedProjects.Remove(project);
+                    if (Instance.LoadedProjects.Contains(project))
+                    {
+                        Instance.LoadedProjects.Remove(project);
+                    }
                 }
             }
 

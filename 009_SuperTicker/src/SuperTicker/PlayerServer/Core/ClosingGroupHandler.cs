@@ -10,11 +10,10 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override string GetTopicBroadcastNameCommand(DataInstance db)
 		{
-			// The subtopic ID is a row ID in closing_institution_type here, while the handler
-			// query below filters groups by the same parameter.
-			return @"SELECT SQL_CALC_FOUND_ROWS T.broadcastName as broadcastName
-										FROM closing_institution_type T
-										WHERE T.ID=@subtopicId";
+			// The subtopic ID is the group's ID, as in the handler query below.
+			return @"SELECT SQL_CALC_FOUND_ROWS G.broadcastName as broadcastName
+										FROM closing_group G
+										WHERE G.ID=@subtopicId";
 		}
 
 		protected override Tuple<string, object>[] GetTopicBroadcastNameParameters(long subtopicId)

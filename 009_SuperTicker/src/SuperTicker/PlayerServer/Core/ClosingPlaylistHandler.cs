@@ -16,9 +16,9 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override string GetTopicBroadcastNameCommand(NormeVex.SqlDataTools.DataInstance db)
 		{
-			return @"SELECT SQL_CALC_FOUND_ROWS T.broadcastName as broadcastName
-										FROM closing_institution_type T
-										WHERE T.ID=@subtopicId";
+			return @"SELECT SQL_CALC_FOUND_ROWS P.name as broadcastName
+										FROM closing_playlist P
+										WHERE P.ID=@subtopicId";
 		}
 
 		protected override Tuple<string, object>[] GetTopicBroadcastNameParameters(long subtopicId)

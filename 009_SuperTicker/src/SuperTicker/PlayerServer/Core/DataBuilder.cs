@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BLSoft;
 using Nancy;
 using NormeVex;
 using NormeVex.SqlDataTools;
@@ -59,8 +60,8 @@ namespace SuperTicker.PlayerServer.Core
         /// <returns></returns>
         dynamic GetResponse(Request request, DataInstance db, ContentRequest contentRequest )
         {
-            // Any exception is swallowed and the response is returned as built so far, which may
-            // be empty. No error key is added in that case.
+            // Any exception is logged and the response is returned as built so far, with the
+            // error's message under the error key.
             dynamic response = new CustomDynamic();
 
             try
@@ -82,7 +83,8 @@ namespace SuperTicker.PlayerServer.Core
             catch(Exception e)
             {
                 var msg = e.Message;
-                
+                ErrorLog.Log( "GetResponse", e );
+                response.Add( "error", msg );
                 return response;
             }
             return response;
@@ -169,7 +171,7 @@ namespace SuperTicker.PlayerServer.Core
             // When resuming at a known topic whose limit is already used up, for example MaxItems
             // 3 with SegmentFilled 3, skip to the next entry before filling. Otherwise the first
             // pass would ask that topic for zero items.
-            if(contentRequest.Topic?.Id != null && rundownIt.Current != null && InternalContentRequest.ExpectedLength(rundownIt.Current.MaxItems, contentRequest.SegmentFilled, contentRequest.Count ) == 0)
+            if(contentRequest.Topic?.Id != null && rundownIt?.Current != null && InternalContentRequest.ExpectedLength(rundownIt.Current.MaxItems, contentRequest.SegmentFilled, contentRequest.Count ) == 0)
             {
                 MoveToNextRundown( rundownIt, contentRequest, out consecutiveZeroes );
             }
@@ -330,7 +332,7 @@ namespace SuperTicker.PlayerServer.Core
             int numberRequired = maxItems.Value - result.Count;
             used.Clear();
 
-            var repeatList = result.Where( x => !result.Contains( x ) ).Take( numberRequired ).ToList();
+            var repeatList = content.Where( x => !result.Contains( x ) ).Take( numberRequired ).ToList();
             used.AddRange( repeatList.Select( x => { uint? value = (uint?) (x as IDictionary<string, object>)?["id"]; return value ?? 0; } ) );
             result.AddRange(repeatList);
             return result;

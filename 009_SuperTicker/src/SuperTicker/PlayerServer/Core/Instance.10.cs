@@ -41,7 +41,10 @@ namespace SuperTicker.PlayerServer.Core
       {
         fileName = Path.Combine(Settings.PlayerSettings.ProjectFolder, fileName);
       }
-      if (File.Exists(fileName))
+      // Only files inside the project folder are served.
+      char separator = Path.DirectorySeparatorChar;
+      string folder = Path.GetFullPath(Settings.PlayerSettings.ProjectFolder.Replace('\\', separator)).TrimEnd(separator) + separator;
+      if (Path.GetFullPath(fileName.Replace('\\', separator)).StartsWith(folder, StringComparison.OrdinalIgnoreCase) && File.Exists(fileName))
       {
         return new StreamResponse(() => new FileStream(fileName, FileMode.Open, FileAccess.Read), MimeTypes.GetMimeType(fileName));
       }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using BLSoft;
 using Nancy;
 using Newtonsoft.Json;
 using NormeVex.SqlDataTools;
@@ -12,8 +13,8 @@ namespace SuperTicker.PlayerServer.Core
 	public partial class Instance : IDisposable
     {
         /// <summary>
-        /// Every outcome, including bad JSON and database errors, returns an empty response, so the
-        /// caller never learns whether the airing was stored.
+        /// Bad JSON, an unknown player or sponsor, or a database error is logged and answered with
+        /// status 500, so the caller learns that the airing was not stored.
         /// </summary>
         public Response ProcessAsRun(Request request)
         {
@@ -66,9 +67,10 @@ namespace SuperTicker.PlayerServer.Core
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    return Response.NoBody;
+                    ErrorLog.Log("ProcessAsRun", e);
+                    return new Response() { StatusCode = HttpStatusCode.InternalServerError };
                 }
             }
             return Response.NoBody;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using BLSoft;
 using NormeVex;
 using NormeVex.SqlDataTools;
 namespace SuperTicker.PlayerServer.Core
@@ -79,7 +80,8 @@ namespace SuperTicker.PlayerServer.Core
                                 });
                             }
                         }
-                    } catch (Exception) {
+                    } catch (Exception e) {
+                        ErrorLog.Log("GetNextScheduledShows", e);
                     }
                 }
                 result.AddRange(recurringResult);

@@ -85,6 +85,9 @@ namespace SuperTicker.PlayerServer.Core
             {
                 dynamic returnMessage = new CustomDynamic();
 
+                // The newest id is taken before each read, so a command added after the read has a
+                // higher id and is not skipped by the since returned below.
+                long newest = Interlocked.Read(ref commandId) - 1;
                 dynamic[] commands = ReadCommands(since);
 
                 if (commands.Length > 0)
@@ -100,27 +103,28 @@ namespace SuperTicker.PlayerServer.Core
                 {
                     // The event is registered only after the first read. A command added between
                     // that read and this registration raises no signal for this wait, so it is
-                    // picked up on a later poll or when the wait times out.
+                    // picked up on the next poll once the wait times out.
                     EventManager.RegisterEvent("manual", resetEvent);
                     try
                     {
                         if (resetEvent.WaitOne(timeout))
                         {
                             // get commands
+                            newest = Interlocked.Read(ref commandId) - 1;
                             commands = ReadCommands(since);
                             // If the signal arrived but nothing newer is queued, since jumps to
-                            // the newest issued id so the player does not ask again from the same
-                            // point.
-                            returnMessage.since = commands.Length > 0 ? commands.Max(x => x.commandId) : this.commandId - 1;
+                            // the newest id issued before the read so the player does not ask
+                            // again from the same point.
+                            returnMessage.since = commands.Length > 0 ? commands.Max(x => x.commandId) : newest;
                             returnMessage.commands = commands.ToArray();
                         }
                         else
                         {   // return empty collection
                             returnMessage.commands = new dynamic[0];
-                            // On timeout, since is also moved to the newest issued id. Commands
-                            // that were trimmed from the queue before this player saw them are
-                            // skipped from then on.
-                            returnMessage.since = this.commandId - 1;
+                            // On timeout, since is also moved to the newest id issued before the
+                            // first read. Commands that were trimmed from the queue before this
+                            // player saw them are skipped from then on.
+                            returnMessage.since = newest;
                         }
                     }
                     finally
@@ -315,6 +319,7 @@ namespace SuperTicker.PlayerServer.Core
                 catch (Exception e)
                 {
                     ErrorLog.Log("Start Server", e);
+                    this.host.Dispose();
                     this.host = null;
                 }
 
@@ -336,7 +341,7 @@ namespace SuperTicker.PlayerServer.Core
             catch (Exception e)
             {
                 ErrorLog.Log("Start API Service Error", e);
-                this.host = null;
+                service = null;
             }
         }
 

@@ -80,7 +80,7 @@ namespace SuperTicker.PlayerServer.Core
             // Lists zones of the set's project; count is the number of rundown_subtopic rows under
             // this set's rundowns in each zone.
             var sql = @"SELECT Z.name AS name, Z.ID as zoneId, Z.projectID, @setId AS setId, (
-                            SELECT COUNT(*)
+                            SELECT COUNT(S.ID)
                                 FROM rundown_subtopic S
                                 RIGHT JOIN rundown I ON I.ID=S.rundownID
                                 WHERE I.zoneID=Z.ID

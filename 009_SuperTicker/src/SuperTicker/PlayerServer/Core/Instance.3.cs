@@ -1,3 +1,4 @@
+using BLSoft;
 using Chameleon.API;
 using Microsoft.CSharp.RuntimeBinder;
 using MySql.Data.MySqlClient;
@@ -98,9 +99,10 @@ namespace SuperTicker.PlayerServer.Core
             }
             catch (Exception exception)
             {
+                ErrorLog.Log("GetGroups", exception);
             }
-            // Any failure building or running the query yields null rather than an empty list, so
-            // callers must tell null apart from "no groups".
+            // Any failure building or running the query is logged and yields null rather than an
+            // empty list, so callers must tell null apart from "no groups".
             return null;
         }
 

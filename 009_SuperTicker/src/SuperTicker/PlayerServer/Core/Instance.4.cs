@@ -65,6 +65,9 @@ public partial class Instance : IDisposable
                         LEFT JOIN project PR ON PR.ID=S.projectID
                         LEFT JOIN project_layout L ON L.ID=P.current_layout
                         WHERE player_name=@playerName", new[] { Tuple.Create("@playerName", (object) Settings.PlayerSettings.Name) }, 0);
+        // No player row of this name: there is no current show.
+        if (r == null)
+            return null;
 
         dynamic ret = new CustomDynamic();
         ret.id = r.showId;

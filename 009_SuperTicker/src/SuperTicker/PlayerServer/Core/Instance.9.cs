@@ -20,7 +20,13 @@ namespace SuperTicker.PlayerServer.Core
 	{
 		public static Response GetUrlMedia(Request request)
 		{
-			dynamic byteArr = ImageLoader.LoadUrlToByteArray(request.Query.url);
+			// Only web addresses are fetched, as the media URLs in the content are.
+			Uri url;
+			if (!Uri.TryCreate((string)request.Query.url, UriKind.Absolute, out url) || (url.Scheme != Uri.UriSchemeHttp && url.Scheme != Uri.UriSchemeHttps))
+			{
+				return new Response() { StatusCode = Nancy.HttpStatusCode.NotFound };
+			}
+			dynamic byteArr = ImageLoader.LoadUrlToByteArray(url.AbsoluteUri);
 			return new StreamResponse(() => new MemoryStream(byteArr, false), "application/octet-stream");
 		}
 
@@ -87,11 +93,14 @@ namespace SuperTicker.PlayerServer.Core
 		{
 			dynamic data = new CustomDynamic();
 
-			if (LoadedProjects != null)
+			lock (ChameleonService.RegistryLock)
 			{
-				data.projects = LoadedProjects.ToArray();
-				string basePath = GetBaseUrl(request);
-				data.graphics = LoadedGraphics.Select(x => new { project = x.Item1, graphic = x.Item2, tags = ChameleonService.ConvertTags(x.Item3, x.Item4, basePath), active = x.Item5 }).ToArray();
+				if (LoadedProjects != null)
+				{
+					data.projects = LoadedProjects.ToArray();
+					string basePath = GetBaseUrl(request);
+					data.graphics = LoadedGraphics.Select(x => new { project = x.Item1, graphic = x.Item2, tags = ChameleonService.ConvertTags(x.Item3, x.Item4, basePath), active = x.Item5 }).ToArray();
+				}
 			}
 			data.since = commandId - 1;
 

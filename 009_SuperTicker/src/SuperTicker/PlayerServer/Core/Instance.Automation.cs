@@ -86,9 +86,11 @@ namespace SuperTicker.PlayerServer.Core
 						if (!Monitor.IsConnected)
 						{
 							// A disconnect drops any partial command, so bytes from before the
-							// drop cannot merge with new input. This clear is not taken under
-							// dataBufferLock.
-							dataBuffer.Clear();
+							// drop cannot merge with new input.
+							lock (dataBufferLock)
+							{
+								dataBuffer.Clear();
+							}
 						}
 					}
 				};
@@ -121,15 +123,15 @@ namespace SuperTicker.PlayerServer.Core
 			{
 				dataBuffer.AddRange(e.Data);
 			}
-			// Each chunk starts its own scan, so several scans can run at once over the same
-			// buffer.
+			// Each chunk starts its own scan; the scans take the buffer one at a time.
 			Task.Factory.StartNew(CheckForCommands);
 		}
 
 		/// <summary>
 		/// Scans the buffered input for the earliest matching command, fires it, removes everything
-		/// up to its end, then rescans for further commands. Any exception is swallowed, and the
-		/// bytes are then kept for the next scan.
+		/// up to its end, then rescans for further commands. A scan holds the buffer's lock
+		/// throughout, so scans started by chunks arriving together run one after another. Any
+		/// exception is logged, and the bytes are then kept for the next scan.
 		/// </summary>
 		private void CheckForCommands()
 		{
@@ -141,78 +143,81 @@ namespace SuperTicker.PlayerServer.Core
 				{
 					// Bytes outside ASCII decode as "?", so command text has to be ASCII.
 					input = System.Text.ASCIIEncoding.ASCII.GetString(dataBuffer.ToArray());
-				}
 
-				int foundIndex = 0;
-				string showName = string.Empty;
-				string foundCommand = null;
-				// minIndex starts past the last possible match position, so any real match is
-				// lower.
-				int minIndex = input.Length;
+					int foundIndex = 0;
+					string showName = string.Empty;
+					string foundCommand = null;
+					// minIndex starts past the last possible match position, so any real match is
+					// lower.
+					int minIndex = input.Length;
 
-				//find the command that appears first in input
-				foreach (var command in CommandMap)
-				{
-					string pattern = command.Key;
-					// Keys are used as regular expressions, so any other regex characters in a key
-					// act as regex syntax. Each "#" becomes a lazy capture of the show name.
-					if (pattern.Contains("#"))
-						pattern = pattern.Replace("#", "(.+?)");
-
-					var m = Regex.Match(input, pattern);
-
-					if (m.Success)
+					//find the command that appears first in input
+					lock (commandMapLock)
 					{
-						if (command.Value == AutomationCommand.ChangeShow)
+						foreach (var command in CommandMap)
 						{
-							// The show name is taken from any ChangeShow match, even one that is
-							// not the earliest. It can then come from a different command than
-							// foundCommand.
-							showName = m.Groups[1].Value;
-						}
+							// Keys are taken literally; each "#" becomes a lazy capture of the show
+							// name.
+							string pattern = Regex.Escape(command.Key);
+							if (pattern.Contains("\\#"))
+								pattern = pattern.Replace("\\#", "(.+?)");
 
-						if (m.Index < minIndex)
-						{
-							foundCommand = command.Key;
-							minIndex = m.Index;
+							var m = Regex.Match(input, pattern);
+
+							if (m.Success)
+							{
+								if (command.Value == AutomationCommand.ChangeShow)
+								{
+									// The show name is taken from any ChangeShow match, even one that is
+									// not the earliest. It can then come from a different command than
+									// foundCommand.
+									showName = m.Groups[1].Value;
+								}
+
+								if (m.Index < minIndex)
+								{
+									foundCommand = command.Key;
+									minIndex = m.Index;
+								}
+							}
 						}
 					}
-				}
 
-				if (foundCommand != null)
-				{
-					int cmdLength = foundCommand.Length;
-					// The consumed length is the literal key with "#" swapped for the captured
-					// name. For example, "SHOW#;" with the name "News" consumes 9 characters. This
-					// matches the input only when the rest of the key has no regex characters.
-					if (!string.IsNullOrEmpty(showName) && foundCommand.Contains("#"))
+					if (foundCommand != null)
 					{
-						// If it's a "#" command, replace the "#" with the show name
-						// We need to do this in order for software that uses serial control (tx9 etc) to be
-						// able to delete the command from the output they were sending to the serial port.
-						string replacementString = foundCommand.Replace("#", showName);
-						cmdLength = replacementString.Length;
-					}
-
-					foundIndex = minIndex + cmdLength;
-
-					ProcessCommand(foundCommand, showName);
-
-					// foundIndex is 0 only for an empty key at index 0. The guard stops endless
-					// rescans in that case.
-					if (foundIndex > 0)
-					{
-						//remove the data in the buffer that contains the discovered command
-						lock (dataBufferLock)
+						int cmdLength = foundCommand.Length;
+						// The consumed length is the literal key with "#" swapped for the captured
+						// name. For example, "SHOW#;" with the name "News" consumes 9 characters.
+						if (!string.IsNullOrEmpty(showName) && foundCommand.Contains("#"))
 						{
-							dataBuffer.RemoveRange(0, foundIndex);
+							// If it's a "#" command, replace the "#" with the show name
+							// We need to do this in order for software that uses serial control (tx9 etc) to be
+							// able to delete the command from the output they were sending to the serial port.
+							string replacementString = foundCommand.Replace("#", showName);
+							cmdLength = replacementString.Length;
 						}
-						Task.Factory.StartNew(CheckForCommands);
+
+						foundIndex = minIndex + cmdLength;
+
+						ProcessCommand(foundCommand, showName);
+
+						// foundIndex is 0 only for an empty key at index 0. The guard stops endless
+						// rescans in that case.
+						if (foundIndex > 0)
+						{
+							//remove the data in the buffer that contains the discovered command
+							lock (dataBufferLock)
+							{
+								dataBuffer.RemoveRange(0, foundIndex);
+							}
+							Task.Factory.StartNew(CheckForCommands);
+						}
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				ErrorLog.Log("CheckForCommands", e);
 			}
 		}
 	}

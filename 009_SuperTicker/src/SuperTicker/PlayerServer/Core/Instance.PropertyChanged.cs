@@ -7,15 +7,12 @@ namespace SuperTicker.PlayerServer.Core
 	{
 		public event PropertyChangedEventHandler PropertyChanged;
 		/// <summary>
-		/// The handler is read once per null check and invoke. A subscriber removed in between on
-		/// another thread could still leave the second read null.
+		/// The handler is read once, so a subscriber removed meanwhile on another thread cannot
+		/// leave it null at the invoke.
 		/// </summary>
 		private void NotifyPropertyChanged(String propertyName)
 		{
-			if (PropertyChanged != null)
-			{
-				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-			}
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 namespace SuperTicker.PlayerServer.Core {
     public class InstanceManager {
         public InstanceManager() {
+            Instances = new List<Instance>();
         }
 
         /// <summary>

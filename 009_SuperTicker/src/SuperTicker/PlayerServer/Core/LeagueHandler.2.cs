@@ -67,9 +67,9 @@ namespace SuperTicker.PlayerServer.Core {
 				else {
 					if (!string.IsNullOrEmpty(record.status)) {
 						e.Add("state", record.status);
-						// Splitting on both '/' and ' ' means a status such as "5:32 / 2nd" yields
-						// empty pieces, so gametime is "5:32" and period can come out empty.
-						string[] p = record.status.Split(new[] {'/', ' '});
+						// Splitting on both '/' and ' ' drops empty pieces, so a status such as
+						// "5:32 / 2nd" gives gametime "5:32" and period "2nd".
+						string[] p = record.status.Split(new[] {'/', ' '}, StringSplitOptions.RemoveEmptyEntries);
 						// A status with no separator is taken as the period by itself, with no
 						// gametime.
 						if (p.Length < 2) e.Add("period", record.status.Trim());

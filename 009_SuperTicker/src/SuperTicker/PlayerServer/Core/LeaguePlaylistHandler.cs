@@ -16,7 +16,7 @@ namespace SuperTicker.PlayerServer.Core
         {
         }
  
-        protected override string Topic
+        public override string Topic
         {
             get { return "score"; }
         }
@@ -63,10 +63,13 @@ namespace SuperTicker.PlayerServer.Core
                         contentRequest.SetResult(items, contentRequest.Record, contentRequest.SubRecord);
                     }
 
-                    // This moves to the next league and resets its sub-position to zero, whether
-                    // or not the current league returned content.
-                    contentRequest.Record.Set(null, contentRequest.Record.Index+1);
-                    contentRequest.SubRecord.Set(null, 0);
+                    // This moves to the next league and resets its sub-position to zero, unless the
+                    // count ran out inside this league, whose remaining scores come next time.
+                    if (items.Count < count)
+                    {
+                        contentRequest.Record.Set(null, contentRequest.Record.Index+1);
+                        contentRequest.SubRecord.Set(null, 0);
+                    }
                 }
             }
             

@@ -40,8 +40,8 @@ namespace SuperTicker.PlayerServer.Core
             // placeholders.
             return string.Format(@"SELECT SQL_CALC_FOUND_ROWS {0}.ID as scoreId, {1}.gameStart as gameStart, {2}.status as status, {3}.gameState as gamestate, {4}.pregameReport as pregameReport, {5}.inprogressReport as inprogressReport, {6}.finalReport as finalReport,
 						L.ID as lId, L.name as lName, L.code as lCode, L.logoID as lLogoId, L.sport as lType,
-						V.ID as vId, V.name as vName, V.code as vCode, V.location as vLocation, v.logoID as vLogoId, {7}.vscore as vScore,
-						H.ID as hId, H.name as hName, H.code as hCode, H.location as hLocation, h.logoID as hLogoId, {8}.hscore as hScore
+						V.ID as vId, V.name as vName, V.code as vCode, V.location as vLocation, V.logoID as vLogoId, {7}.vscore as vScore,
+						H.ID as hId, H.name as hName, H.code as hCode, H.location as hLocation, H.logoID as hLogoId, {8}.hscore as hScore
 						FROM score {9}, league L, team V, team H, score_playlist_item P
 						WHERE {10}.ID = P.scoreID
 						AND L.ID = {11}.leagueID

@@ -73,10 +73,10 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override List<object> ProcessResultSet(DataInstance db, int baseIndex, dynamic context, List<object> records, List<string> assetList, long total) {
 			var results = new List<object>();
-			// Rows are grouped by cityId, so each city becomes one on-air item however many detail
-			// rows it has. Groups keep the order of their first row, which follows the
-			// priority-descending ORDER BY.
-			var groupedRows = records.GroupBy(x => ((dynamic)x).cityId);
+			// Rows are grouped by playlist item, so each city on the playlist becomes one on-air
+			// item however many detail rows it has. Groups keep the order of their first row, which
+			// follows the priority-descending ORDER BY.
+			var groupedRows = records.GroupBy(x => ((dynamic)x).playlistItemId);
 			int index = baseIndex;
 			// There is one record per city in details set
 			// Wrap into weather object

@@ -28,8 +28,8 @@ namespace SuperTicker.PlayerServer.Core.TopicQuery
         {
             return string.Format(@"SELECT SQL_CALC_FOUND_ROWS S.ID as scoreId, S.gameStart as gameStart, S.status as status, S.gameState as gamestate, S.pregameReport as pregameReport, S.inprogressReport as inprogressReport, S.finalReport as finalReport,
                                         L.ID as lId, L.name as lName, L.code as lCode, L.logoID as lLogoId,
-                                        V.ID as vId, V.name as vName, V.code as vCode, V.location as vLocation, v.logoID as vLogoId, S.vscore as vScore,
-                                        H.ID as hId, H.name as hName, H.code as hCode, H.location as hLocation, h.logoID as hLogoId, S.hscore as hScore
+                                        V.ID as vId, V.name as vName, V.code as vCode, V.location as vLocation, V.logoID as vLogoId, S.vscore as vScore,
+                                        H.ID as hId, H.name as hName, H.code as hCode, H.location as hLocation, H.logoID as hLogoId, S.hscore as hScore
                                         FROM score S, league L, team V, team H, score_playlist_item P
                                         WHERE S.ID = P.scoreID
                                         AND L.ID = S.leagueID
