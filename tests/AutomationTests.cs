@@ -62,7 +62,11 @@ namespace SuperTicker.Tests
         {
             var port = ServerFixture.FreePort();
             var other = ClientTests.PlayedShow(server, "Other show");
-            var instance = Started(s => { s.IPSettings.Enabled = true; s.IPSettings.ServerMode = true; s.IPSettings.Port = port; });
+            var instance = Started(s =>
+            {
+                s.IPSettings.Enabled = true; s.IPSettings.ServerMode = true; s.IPSettings.Port = port;
+                s.AutomationCommands = s.AutomationCommands.Concat(new[] { new CommandShortcut { Command = AutomationCommand.Online, Text = "<on air?>" } }).ToArray();
+            });
             try
             {
                 using (var tcp = new TcpClient("127.0.0.1", port))
@@ -73,8 +77,10 @@ namespace SuperTicker.Tests
                     Assert.Contains("^story.header=Automated story", ClientTests.WaitForLog(mark, "online on 0/0"));
                     Send(stream, "<offline>");
                     ClientTests.WaitForLog(mark, "offline Crawl");
-                    Send(stream, "<online>");
-                    Thread.Sleep(500);
+                    // A command's text is taken literally, regular expression characters included.
+                    mark = ClientTests.LogMark();
+                    Send(stream, "<on air?>");
+                    ClientTests.WaitForLog(mark, "online on 0/0");
                     Send(stream, "<clear>");
                     ClientTests.WaitForLog(mark, "cleared frame buffer 0 layer 0");
                     Thread.Sleep(1000);
@@ -120,6 +126,27 @@ namespace SuperTicker.Tests
             {
                 listener.Stop();
                 Stop(instance);
+            }
+        }
+
+        [Fact]
+        public void AServerPortThatWasBusyIsListenedOnWhenStartedAgain()
+        {
+            var busy = new TcpListener(IPAddress.Any, 0);
+            busy.Start();
+            var port = ((IPEndPoint)busy.LocalEndpoint).Port;
+            var monitor = new NormeVex.Automation.TcpMonitor(new NormeVex.Automation.TcpSettingsModel { ServerMode = true, Port = port });
+            try
+            {
+                Assert.False(monitor.Start());
+                busy.Stop();
+                Assert.True(monitor.Start());
+                using (new TcpClient("127.0.0.1", port)) { }
+            }
+            finally
+            {
+                busy.Stop();
+                monitor.Stop();
             }
         }
 
@@ -185,13 +212,16 @@ namespace SuperTicker.Tests
                 client.UnloadProject("Extra");
                 client.LoadProject("Solo");
                 client.UnloadProjects(new[] { "Solo" });
+                client.SetOnline("asset3", "Implicit", "Lower", new Dictionary<string, TagData>(), true);
+                client.UnloadProject("Implicit");
 
                 var commands = (JArray)Manual(since, 1000)["commands"];
-                Assert.Equal(new[] { "load", "online", "update", "online", "offline", "clear", "clearall", "clearall", "unload", "load", "unload" }, commands.Select(c => (string)c["command"]));
+                Assert.Equal(new[] { "load", "online", "update", "online", "offline", "clear", "clearall", "clearall", "unload", "load", "unload", "online", "unload" }, commands.Select(c => (string)c["command"]));
                 Assert.Equal("Grace", (string)commands[2]["context"]["tags"][0]["data"]["name"]["first"]);
 
                 var loaded = JObject.Parse(server.Get("/api/loadedprojects"));
                 Assert.Equal(new[] { "morning" }, loaded["projects"].Select(p => (string)p));
+                Assert.DoesNotContain(loaded["graphics"], g => (string)g["project"] == "implicit");
 
                 System.IO.Directory.CreateDirectory(System.IO.Path.Combine(server.ProjectFolder, "asset1"));
                 System.IO.File.WriteAllText(System.IO.Path.Combine(server.ProjectFolder, "asset1", "asset1.json"), "{\"template\":\"lower\"}");
@@ -205,6 +235,7 @@ namespace SuperTicker.Tests
                 client.Abort();
                 server.Instance.StopApiService();
             }
+            Assert.ThrowsAny<Exception>(() => ChameleonClient.CreateTcpClient(reports, "127.0.0.1", settings.ApiPort));
         }
 
         [Fact]

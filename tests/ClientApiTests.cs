@@ -34,9 +34,10 @@ namespace SuperTicker.Tests
         public void FindContentReadsGroupsListsAndNegation()
         {
             var people = new Dictionary<string, object> { ["name"] = new List<object> { "Ann", "Bob" } };
+            var crew = new List<object> { new Dictionary<string, object> { ["name"] = "Cy" }, new Dictionary<string, object> { ["name"] = "Di" } };
             var content = new List<dynamic>
             {
-                Record(1, new Dictionary<string, object> { ["headline"] = "First", ["people"] = people, ["live"] = false }),
+                Record(1, new Dictionary<string, object> { ["headline"] = "First", ["people"] = people, ["crew"] = crew, ["live"] = false }),
                 Record(1, new Dictionary<string, object> { ["headline"] = "Second" }),
                 Record(2, new Dictionary<string, object> { ["headline"] = "Other group" }),
             };
@@ -45,6 +46,7 @@ namespace SuperTicker.Tests
             Assert.Equal("Second", ContentManager.FindContent(content, "^headline[1]"));
             Assert.Null(ContentManager.FindContent(content, "^headline[2]"));
             Assert.Equal("Bob", ContentManager.FindContent(content, "^people.name[1]"));
+            Assert.Equal("Di", ContentManager.FindContent(content, "^crew[1].name"));
             Assert.True(ContentManager.FindContent(content, "^!live"));
             Assert.True(ContentManager.FindContent(content, "^!missing"));
             Assert.Null(ContentManager.FindContent(new List<dynamic>(), "^headline"));

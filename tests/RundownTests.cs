@@ -51,7 +51,7 @@ namespace SuperTicker.Tests
 
         private const string Scores = "INSERT INTO league (ID, name, code) VALUES ({0}, 'League', 'LG');"
             + "INSERT INTO team (ID, name, code) VALUES ({0}, 'Visitors', 'VIS'), ({0} + 1, 'Home', 'HOM');"
-            + "INSERT INTO score (ID, leagueID, vteamID, hteamID, vscore, hscore, gameState) VALUES ({0}, {0}, {0}, {0} + 1, 2, 3, 'Final')";
+            + "INSERT INTO score (ID, leagueID, vteamID, hteamID, vscore, hscore, gameState, status) VALUES ({0}, {0}, {0}, {0} + 1, 2, 3, 'Final', '5:32 / 2nd')";
 
         /// <summary>Item table, subtopic id, the rows it needs, and a value its item must carry (path in the item, value).</summary>
         public static IEnumerable<object[]> ContentTypes() => new[]
@@ -76,9 +76,9 @@ namespace SuperTicker.Tests
             new object[] { "traffic_playlist", 109, "INSERT INTO traffic_playlist (ID, name) VALUES (109, 'Commute');"
                 + "INSERT INTO traffic (ID, roadName) VALUES (109, '417');INSERT INTO traffic_playlist_item (playlistID, trafficID) VALUES (109, 109)", "traffic.road", "417" },
             new object[] { "closing_institution", 110, "INSERT INTO closing_institution (ID, name) VALUES (110, 'School A')", "closing.name", "School A" },
-            new object[] { "closing_group", 111, "INSERT INTO closing_group (ID, broadcastName) VALUES (111, 'Schools');INSERT INTO closing_institution (ID, name, groupID) VALUES (111, 'School B', 111)", "closing.name", "School B" },
+            new object[] { "closing_group", 111, "INSERT INTO closing_group (ID, broadcastName) VALUES (111, 'Schools');INSERT INTO closing_institution (ID, name, groupID) VALUES (111, 'School B', 111)", "topic[0]", "Schools" },
             new object[] { "closing_playlist", 112, "INSERT INTO closing_playlist (ID, name) VALUES (112, 'Closings');"
-                + "INSERT INTO closing_institution (ID, name) VALUES (112, 'School C');INSERT INTO closing_playlist_item (playlistID, institutionID) VALUES (112, 112)", "closing.name", "School C" },
+                + "INSERT INTO closing_institution (ID, name) VALUES (112, 'School C');INSERT INTO closing_playlist_item (playlistID, institutionID) VALUES (112, 112)", "topic[0]", "Closings" },
             new object[] { "elc_contest", 113, string.Format(Election, 113), "choice.votes", "42" },
             new object[] { "elc_event", 114, string.Format(Election, 114), "choice.votes", "42" },
             new object[] { "elc_playlist", 115, string.Format(Election, 115) + ";INSERT INTO elc_playlist (ID, name) VALUES (115, 'Races');"
@@ -87,7 +87,7 @@ namespace SuperTicker.Tests
                 + "INSERT INTO event (ID, calendarID, name, venue) VALUES (116, 116, 'Fair', 'Park')", "event.name", "Fair" },
             new object[] { "event_playlist", 117, "INSERT INTO event_playlist (ID, name) VALUES (117, 'Weekend');INSERT INTO event_calendar (ID, broadcastName) VALUES (117, 'Arts');"
                 + "INSERT INTO event (ID, calendarID, name) VALUES (117, 117, 'Show');INSERT INTO event_playlist_item (playlistID, eventID) VALUES (117, 117)", "event.name", "Show" },
-            new object[] { "league", 118, string.Format(Scores, 118), "score.home.score", "3" },
+            new object[] { "league", 118, string.Format(Scores, 118), "score.period", "2nd" },
             new object[] { "score_playlist", 120, string.Format(Scores, 120) + ";INSERT INTO score_playlist (ID, name) VALUES (120, 'Finals');"
                 + "INSERT INTO score_playlist_item (playlistId, scoreID) VALUES (120, 120)", "score.guest.score", "2" },
             new object[] { "twitter_topic", 122, "INSERT INTO twitter_topic (ID, topic, broadcastCount) VALUES (122, 'tv', 5);"
@@ -97,7 +97,7 @@ namespace SuperTicker.Tests
             new object[] { "fb_topic", 124, "INSERT INTO fb_topic (ID, topic, broadcastCount) VALUES (124, 'page', 5);INSERT INTO fb_search_group (ID, topicID) VALUES (124, 124);"
                 + "INSERT INTO fb_user (ID, name) VALUES (124, 'Page');INSERT INTO fb_post (ID, searchGroupID, userID, message, time, approved) VALUES (124, 124, 124, 'posted', NOW(), 1)", "facebook.post.message", "posted" },
             new object[] { "fb_post_playlist", 125, "INSERT INTO fb_user (ID, name) VALUES (125, 'Saver');"
-                + "INSERT INTO fb_post_saved (ID, userID, message, created) VALUES (125, 125, 'saved', NOW());INSERT INTO fb_post_playlist_item (playlistID, savedPostID) VALUES (125, 125)", "facebook.post.message", "saved" },
+                + "INSERT INTO fb_post_saved (ID, userID, message, created) VALUES (125, 125, 'saved', '2026-12-13 10:00:00');INSERT INTO fb_post_playlist_item (playlistID, savedPostID) VALUES (125, 125)", "facebook.post.time", "12/13/2026 10:00:00" },
             new object[] { "promo_topic", 126, "INSERT INTO player (player_name, channelID) VALUES ('Test Player', 9) ON DUPLICATE KEY UPDATE channelID=9;"
                 + "INSERT INTO promo_topic (ID, NickName, SpotID) VALUES (126, 'Promos', 126);INSERT INTO promo (ID, spotID, artID, descriptor) VALUES (126, 126, 5, 'Tonight');"
                 + "INSERT INTO promo_channel (promoID, channelID) VALUES (126, 9);INSERT INTO promo_caption (promoID, captionNumber, captionContent) VALUES (126, 1, 'At nine')", "promo.captions[0]", "At nine" },
@@ -137,6 +137,8 @@ namespace SuperTicker.Tests
             using (var db = server.Db())
                 show = Convert.ToInt64(db.QueryValue("SELECT ID FROM `show` WHERE rundown_setID=@set", "@set", set));
             server.Sql("INSERT INTO player (player_name, current_theme) VALUES (@p0, @p1) ON DUPLICATE KEY UPDATE current_theme=@p1", ServerFixture.PlayerName, show);
+            // A rundown of the zone with no topics adds nothing to its count.
+            server.Sql("INSERT INTO rundown (setID, zoneID, sceneTypeID, sceneID) SELECT setID, zoneID, sceneTypeID, sceneID FROM rundown WHERE setID=@p0", set);
 
             var rundown = JObject.Parse(server.Get("/api/rundown"));
             Assert.Equal(set, (long)rundown["id"]);
@@ -151,12 +153,32 @@ namespace SuperTicker.Tests
         {
             Stories(202, 2021, 2022, 2023);
             Stories(203, 2031);
-            var batch = Batch(Rundown(("story_topic", 202), ("story_topic", 203)), 2);
+            var set = Rundown(("story_topic", 202), ("story_topic", 203));
+            var batch = Batch(set, 2);
             Assert.Equal(new long[] { 2021, 2022 }, Ids(batch));
             batch = Next(batch);
             Assert.Equal(new long[] { 2023, 2031 }, Ids(batch));
             batch = Next(batch);
             Assert.Equal(new long[] { 2021, 2022 }, Ids(batch));
+            // A position no longer in the rundown starts again from its top.
+            Assert.Equal(new long[] { 2021, 2022 }, Ids(Batch(set, 2, "&topicId=99999&topicIndex=50")));
+        }
+
+        [Fact]
+        public void PagingPastAQuerysOwnLimitStartsItAgainAndAFailingQueryIsReported()
+        {
+            server.Sql("INSERT INTO `query` (ID, name, `query`) VALUES (208, 'Count', 'SELECT 1 AS n UNION SELECT 2 LIMIT 2'), (209, 'Window', 'SELECT 1 AS n UNION SELECT 2 LIMIT 0, 2')");
+            foreach (var query in new[] { 208, 209 })
+            {
+                var set = Rundown(("query", query));
+                long topic;
+                using (var db = server.Db())
+                    topic = Convert.ToInt64(db.QueryValue("SELECT MAX(ID) FROM rundown_subtopic"));
+                Assert.Equal(1, (int)Assert.Single(Items(Batch(set, 1, $"&topicStartIndex{topic}=5"))).SelectToken("query.n"));
+            }
+
+            server.Sql("INSERT INTO `query` (ID, name, `query`) VALUES (210, 'Broken', 'SELECT n FROM no_such_table')");
+            Assert.NotNull(Batch(Rundown(("query", 210)), 1)["Data"]["error"]);
         }
 
         [Fact]

@@ -143,6 +143,7 @@ namespace SuperTicker.Tests
             var traffic = server.Sql("INSERT INTO traffic (roadName, cameraFeedName) VALUES ('A1', @p0)", mediaUrl);
             Assert.Equal("camera", server.Get("/api/camerafeed?id=" + traffic));
             Assert.Equal("camera", server.Get("/api/urlmedia?url=" + Uri.EscapeDataString(mediaUrl)));
+            Assert.Equal(404, ServerFixture.Send(server.BaseUrl + "/api/urlmedia?url=" + Uri.EscapeDataString(new Uri(Path.Combine(server.ProjectFolder, "flow.txt")).AbsoluteUri)).Status);
 
             var query = server.Sql("INSERT INTO `query` (name, `query`) VALUES ('q', @p0)", $"SELECT media AS picture FROM media WHERE ID={media}");
             Assert.Equal("camera", server.Get($"/api/querymedia?subtopicId={query}&id=1&varName=picture"));
@@ -174,6 +175,16 @@ namespace SuperTicker.Tests
             File.WriteAllText(Path.Combine(server.ProjectFolder, "Projected", "logo.txt"), "logo");
             Assert.Equal("logo", server.Get("/api/resource?path=Projected/logo.txt"));
             Assert.Equal(204, ServerFixture.Send(server.BaseUrl + "/api/resource?path=Projected/none.txt").Status);
+            var outside = Path.Combine(Path.GetDirectoryName(server.ProjectFolder), Path.GetFileName(server.ProjectFolder) + ".txt");
+            File.WriteAllText(outside, "outside");
+            try
+            {
+                Assert.Equal(204, ServerFixture.Send(server.BaseUrl + "/api/resource?path=Projected/../../" + Path.GetFileName(outside)).Status);
+            }
+            finally
+            {
+                File.Delete(outside);
+            }
         }
 
         [Fact]
@@ -183,6 +194,7 @@ namespace SuperTicker.Tests
             var sponsor = server.Sql("INSERT INTO sponsor (name, campaignId) VALUES ('s', 'CAMPAIGN')");
             ServerFixture.Send(server.BaseUrl + "/api/asrun", "POST", $"{{\"type\":\"sponsor\",\"id\":{sponsor},\"start\":\"2026-12-13T10:00:00\",\"end\":\"2026-12-13T10:00:10\"}}");
             ServerFixture.Send(server.BaseUrl + "/api/asrun", "POST", "{\"type\":\"promo\",\"id\":42,\"start\":\"2026-12-13T10:01:00\",\"end\":\"2026-12-13T10:01:10\"}");
+            Assert.Equal(500, ServerFixture.Send(server.BaseUrl + "/api/asrun", "POST", "{\"type\":\"sponsor\",\"id\":").Status);
             using (var db = server.Db())
             {
                 dynamic asrun = db.QuerySingle("SELECT campaignID, `start`, channelID FROM asrun WHERE campaignID=@c", "@c", "CAMPAIGN");
