@@ -423,10 +423,7 @@ namespace SuperTicker.PlayerServer.Core
                 foreach (var project in loaded)
                 {
                     Instance.LoadedGraphics.RemoveAll(x => x.Item1 == project);
-                    if (Instance.LoadedProjects.Contains(project))
-                    {
-                        Instance.LoadedProjects.Remove(project);
-                    }
+                    Instance.LoadedProjects.Remove(project);
                 }
             }
 
