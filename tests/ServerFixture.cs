@@ -23,7 +23,7 @@ namespace SuperTicker.Tests
 
         public ServerFixture()
         {
-            Run("bash", $"\"{Repository}/009_SuperTicker/sql/setup-db\" {Database}");
+            Run("bash", $"\"{Repository}/SuperTicker.PlayerServer/sql/setup-db\" {Database}");
             ProjectFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "st-projects-" + Guid.NewGuid().ToString("N"))).FullName;
             var flowFile = Path.Combine(ProjectFolder, "flow.txt");
             File.WriteAllText(flowFile, $"DBLocation=127.0.0.1\nDBName={Database}\nDBPort=3306\nuser.flow=secret\n");
