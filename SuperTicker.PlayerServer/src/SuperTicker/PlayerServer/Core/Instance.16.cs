@@ -1,8 +1,0 @@
-using System;
-
-namespace SuperTicker.PlayerServer.Core
-{
-    public partial class Instance : IDisposable
-    {
-    }
-}
