@@ -36,7 +36,7 @@ namespace SuperTicker.ClientAPI
             if(match != null && match.Success)
             {
                 var fullPropertyName = match.Groups[0].Value;
-                var hasBracket = match.Groups[2].Length > 0;
+                var isNegated = match.Groups[2].Length > 0;
                 var groupName = match.Groups[3].Value;
                 var rowProperty = match.Groups[4].Value;
                 var rowIndex = -1;
@@ -117,7 +117,7 @@ namespace SuperTicker.ClientAPI
             if (propMatch.Success)
             {
                 var fullPropertyName = propMatch.Groups[0].Value;
-                var hasBracket = !string.IsNullOrWhiteSpace(propMatch.Groups[2].Value);
+                var isNegated = !string.IsNullOrWhiteSpace(propMatch.Groups[2].Value);
                 var groupName = propMatch.Groups[3].Value;
                 var rowIndex = 0;
                 var startIndex = 0;
@@ -239,7 +239,7 @@ namespace SuperTicker.ClientAPI
                 }
 
                 dynamic result = match;
-                if (hasBracket)
+                if (isNegated)
                 {
                     // With "!" the result becomes a boolean that is true for null or false values,
                     // so "^!flag" inverts the flag.
