@@ -67,10 +67,10 @@ namespace SuperTicker.PlayerServer
                 // **
                 // ** Get the CURRENT SHOW for this instance.
                 // **
-                var intShow = CurrentInstance.GetCurrentShow(Request, CurrentInstance.Settings.PlayerSettings.Name);
+                var currentShow = CurrentInstance.GetCurrentShow(Request, CurrentInstance.Settings.PlayerSettings.Name);
 
                 // Whatever GetCurrentShow returns, including null, is serialized as is.
-                return Instance.ReturnObjectAsJson(intShow);
+                return Instance.ReturnObjectAsJson(currentShow);
             };
 
             // Route has no leading slash, unlike the routes above.

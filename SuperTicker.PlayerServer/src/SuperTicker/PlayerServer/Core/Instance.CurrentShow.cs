@@ -96,7 +96,7 @@ public partial class Instance : IDisposable
         {
             return db.Query<long?>(@"SELECT S.projectID FROM player P, `show` S WHERE P.player_name=@playerName AND S.ID=P.current_theme"
                                    , new[] { Tuple.Create("@playerName", (object) Settings.PlayerSettings.Name) }, 0
-                                   , (dataInstance, reader, i, arg3) => reader.Read() ? reader.GetNullable<uint>(0) : default);
+                                   , (dataInstance, reader, i, context) => reader.Read() ? reader.GetNullable<uint>(0) : default);
         }
     }
 

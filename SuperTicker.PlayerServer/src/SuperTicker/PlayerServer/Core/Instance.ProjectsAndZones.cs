@@ -34,27 +34,21 @@ namespace SuperTicker.PlayerServer.Core
         /// </summary>
         private static IEnumerable<object> GetGraphics(DataInstance db, long? showId, string showCode, long? projectId)
         {
-            object showId2 = null;
+            object resolvedShowId = null;
             if (showId.HasValue)
             {
-                showId2 = showId.Value;
+                resolvedShowId = showId.Value;
             }
 
             // An explicit showId wins; the code lookup runs only when no id was passed.
-            if (showId2 == null && showCode != null)
+            if (resolvedShowId == null && showCode != null)
             {
-                showId2 = db.QueryValue("SELECT S.ID as showId FROM `show` S WHERE S.LiteSwitchCode = @showCode",
+                resolvedShowId = db.QueryValue("SELECT S.ID as showId FROM `show` S WHERE S.LiteSwitchCode = @showCode",
                     "@showCode", showCode);
             }
 
             // Null ids go to the query as null, so SS.showID=@showId matches no row and only zoned
             // topic scenes are returned.
-            object projectId2 = null;
-            if (projectId.HasValue)
-            {
-                projectId2 = projectId.Value;
-            }
-
             return db.QuerySet(@"SELECT S.name as name, T.name as type, Z.name as zone
                                     FROM scene S
                                     LEFT JOIN show_scene SS ON (SS.showID=@showId AND SS.sceneID=S.ID)
@@ -63,8 +57,8 @@ namespace SuperTicker.PlayerServer.Core
                                     WHERE S.projectID=@projectId
                                     AND ((Z.name is not null AND T.sceneClass='topic') OR SS.ID is not null)
                                     ORDER BY name",
-                new Tuple<string, object>("@showId", showId2),
-                new Tuple<string, object>("@projectId", projectId2)
+                new Tuple<string, object>("@showId", resolvedShowId),
+                new Tuple<string, object>("@projectId", projectId)
             );
         }
 

@@ -60,7 +60,7 @@ public partial class Instance : IDisposable
          {
             // The null check covers the case where GetDataInstance returns null, which happens
             // when no FlowUrl is set or the preferences lack a database location or name.
-            if ((object)instance != null)
+            if (instance != null)
             {
                try
                {

@@ -22,7 +22,7 @@ namespace SuperTicker.PlayerServer.Core
             return new[]
             {
                 // ReSharper disable once RedundantCast
-                new System.Tuple<string, object>("@subtopicId", (object)subtopicId)
+                new System.Tuple<string, object>("@subtopicId", subtopicId)
             };
         }
 
@@ -59,7 +59,7 @@ namespace SuperTicker.PlayerServer.Core
             return new[]
             {
                 // ReSharper disable once RedundantCast
-                new System.Tuple<string, object>("@subtopicId", (object)contentRequest.SubtopicId)
+                new System.Tuple<string, object>("@subtopicId", contentRequest.SubtopicId)
             };
         }
     }

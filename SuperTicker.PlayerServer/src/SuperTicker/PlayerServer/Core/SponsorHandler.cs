@@ -33,7 +33,7 @@ namespace SuperTicker.PlayerServer.Core
             return new[]
             {
                 // ReSharper disable once RedundantCast
-                new Tuple<string, object>("@subtopicId", (object)subtopicId)
+                new Tuple<string, object>("@subtopicId", subtopicId)
             };
         }
 
@@ -55,7 +55,7 @@ namespace SuperTicker.PlayerServer.Core
             return new[]
             {
                 // ReSharper disable once RedundantCast
-                new Tuple<string, object>("@subtopicId", (object)contentRequest.SubtopicId)
+                new Tuple<string, object>("@subtopicId", contentRequest.SubtopicId)
             };
         }
 

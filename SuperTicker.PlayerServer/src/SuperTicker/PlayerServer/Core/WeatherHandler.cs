@@ -106,7 +106,7 @@ namespace SuperTicker.PlayerServer.Core
 			// Details come back ordered by the detail type's sortOrder, then by detail ID, so rows
 			// for the same type keep their insertion order. LEFT JOINs keep a detail row even when
 			// either icon or its type is missing; those columns are then null.
-			string command3 = @"SELECT D.ID as detailsId, D.dayOfWeek, D.temp, D.temp2, D.shortText, D.pop, D.uvIdx, D.uvText, D.windSpeed, D.windDirCardinal, D.windDirDegree, D.visibility, D.airQuality, D.pressure, D.pressureDir, D.dewPoint, D.humidity, D.day, D.sunrise, D.sunset, D.typeName as partUnique,
+			string command = @"SELECT D.ID as detailsId, D.dayOfWeek, D.temp, D.temp2, D.shortText, D.pop, D.uvIdx, D.uvText, D.windSpeed, D.windDirCardinal, D.windDirDegree, D.visibility, D.airQuality, D.pressure, D.pressureDir, D.dewPoint, D.humidity, D.day, D.sunrise, D.sunset, D.typeName as partUnique,
 												W1.id as weatherId1, W1.type as weatherType1, W1.filename as weatherFile1,
 												W2.id as weatherId2, W2.type as weatherType2, W2.filename as weatherFile2,
 												T.detailType as detailType, T.shortName as detailTypeText
@@ -117,13 +117,13 @@ namespace SuperTicker.PlayerServer.Core
 													WHERE D.cityID=@recordId
 													ORDER BY T.sortOrder, D.ID";
 
-			var detailSet3 = db.QuerySet(command3,
+			var details = db.QuerySet(command,
 				new[]
 				{
 					new Tuple<string, object>("@recordId", cityId),
 				});
 
-			ProcessWeatherDetails(request, db, setId, detailSet3, parent);
+			ProcessWeatherDetails(request, db, setId, details, parent);
 		}
 	}
 }

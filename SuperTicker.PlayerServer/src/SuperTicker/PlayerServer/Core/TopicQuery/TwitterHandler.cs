@@ -29,10 +29,10 @@ namespace SuperTicker.PlayerServer.Core.TopicQuery
           InternalContentRequest contentRequest)
         {
             Tuple<string, object>[] parameters = new Tuple<string, object>[2];
-            parameters[0] = new Tuple<string, object>("@subtopicId", (object)contentRequest.SubtopicId);
+            parameters[0] = new Tuple<string, object>("@subtopicId", contentRequest.SubtopicId);
             // Zero or a negative value turns the age filter off. With 6, only posts created less
             // than six whole hours ago are returned, so a post 6h59m old is excluded.
-            parameters[1] = new Tuple<string, object>("@maxHours", (object)contentRequest.PlayerSettings.SocialMediaExpiryHours);
+            parameters[1] = new Tuple<string, object>("@maxHours", contentRequest.PlayerSettings.SocialMediaExpiryHours);
             return parameters;
         }
 
