@@ -66,9 +66,9 @@ namespace SuperTicker.PlayerClient
             {
                 lock (dataLock)
                 {
-                    var c = Data.FirstOrDefault();
+                    var front = Data.FirstOrDefault();
                     // Both return null when the queue is empty or the front item has no data part.
-                    return (c != null) ? ((c.data != null) ? c.data.type : null) : null;
+                    return (front != null) ? ((front.data != null) ? front.data.type : null) : null;
                 }
             }
         }
@@ -79,8 +79,8 @@ namespace SuperTicker.PlayerClient
             {
                 lock (dataLock)
                 {
-                    var c = Data.FirstOrDefault();
-                    return (c != null) ? ((c.data != null) ? c.scene : null) : null;
+                    var front = Data.FirstOrDefault();
+                    return (front != null) ? ((front.data != null) ? front.scene : null) : null;
                 }
             }
         }
@@ -143,9 +143,9 @@ namespace SuperTicker.PlayerClient
         {
             // Asks only for the shortfall, but never fewer than 2, e.g. count 3 with 2 queued asks
             // for 2, not 1.
-            int c = count - Data.Count;
-            c = Math.Max(c, 2);
-            var url = string.Format("api/rundown?set={0}&zone={1}&count={2}", setId, Name, c);
+            int shortfall = count - Data.Count;
+            shortfall = Math.Max(shortfall, 2);
+            var url = string.Format("api/rundown?set={0}&zone={1}&count={2}", setId, Name, shortfall);
             // The locator values are sent back exactly as the last response set them; -1, null and
             // 0 mean "not set" and are left out of the query.
             if (topicId.HasValue)
@@ -180,12 +180,12 @@ namespace SuperTicker.PlayerClient
             {
                 if (kvp.Value.Count > 0)
                 {
-                    var l = kvp.Value;
+                    var ignored = kvp.Value;
                     url += string.Format("&shuffleIgnore{0}=[", kvp.Key);
-                    for (int i = 0; i < l.Count; i++)
+                    for (int i = 0; i < ignored.Count; i++)
                     {
-                        url += string.Format("{0}", kvp.Value[i]);
-                        if (i + 1 < l.Count)
+                        url += string.Format("{0}", ignored[i]);
+                        if (i + 1 < ignored.Count)
                         {
                             url += ", ";
                         }
@@ -349,26 +349,26 @@ namespace SuperTicker.PlayerClient
             {
                 if (Count > 0)
                 {
-                    var c = Data.FirstOrDefault();
+                    var front = Data.FirstOrDefault();
                     // The group of the item that just played; only leading items sharing it are
                     // removed.
-                    var t = ContentManager.GetGroupId(c);
-                    int l = Count;
+                    var groupId = ContentManager.GetGroupId(front);
+                    int popLimit = Count;
                     // When PopCount has an entry for the front item's graphic, that many items are
                     // removed instead of the whole queue, e.g. a value of 2 removes two items of
                     // the same group.
                     if (Count > 0)
                     {
-                        int pc = 0;
-                        if (PopCount.TryGetValue(Data[0].scene, out pc))
+                        int popCount = 0;
+                        if (PopCount.TryGetValue(Data[0].scene, out popCount))
                         {
-                            l = pc;
+                            popLimit = popCount;
                         }
                     }
-                    for (int i = 0; i < l && Data.Count > 0; i++)
+                    for (int i = 0; i < popLimit && Data.Count > 0; i++)
                     {
                         // don't delete up to the other item's playout location
-                        if (!(ContentManager.GetGroupId(Data[0]) == t))
+                        if (!(ContentManager.GetGroupId(Data[0]) == groupId))
                         {
                             break;
                         }
@@ -393,7 +393,7 @@ namespace SuperTicker.PlayerClient
 
         public void ProcessAsRun(string type, long id, long channelId, DateTime start, DateTime end)
         {
-            var o = new
+            var asRun = new
             {
                 type = type,
                 id = id,
@@ -402,7 +402,7 @@ namespace SuperTicker.PlayerClient
                 end = end
             };
             // Reports what actually aired for a segment; it does not touch the queue.
-            DataAccess.Post("api/asrun", o);
+            DataAccess.Post("api/asrun", asRun);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace SuperTicker.PlayerClient
             _container = new CompositionContainer(catalog);
 
             // Start out core API
-            serviceHost = new ServiceHost(this, new Uri(String.Format("net.pipe://localhost/ST3GraphicComms_{0}", instanceIndex)));
+            serviceHost = new ServiceHost(this, new Uri(String.Format("net.pipe://localhost/{0}_{1}", DefaultPipe, instanceIndex)));
 
             RaiseStatusChange("Graphic Engine started.", "No details.");
         }
@@ -142,8 +142,8 @@ namespace SuperTicker.PlayerClient
                     {
                         var settings = ReadSettings();
 
-                        string endpointBreak = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
-                        string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointBreak, showId);
+                        string endpointPath = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
+                        string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointPath, showId);
 
                         var show = this.DataAccess.Query(endpoint);
                         string projectPath = ReadSettings().DefaultProjectFolder;
@@ -174,8 +174,8 @@ namespace SuperTicker.PlayerClient
             {
                 var settings = ReadSettings();
 
-                string endpointBreak = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
-                string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointBreak, showId);
+                string endpointPath = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
+                string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointPath, showId);
 
                 var show = this.DataAccess.Query(endpoint);
                 string projectPath = ReadSettings().DefaultProjectFolder;
@@ -194,15 +194,13 @@ namespace SuperTicker.PlayerClient
             {
                 var settings = ReadSettings();
 
-                string endpointBreak = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
-                string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointBreak, showId);
+                string endpointPath = string.IsNullOrEmpty(settings.CustomDataEndpoint) ? string.Empty : "/" + settings.CustomDataEndpoint;
+                string endpoint = string.Format("http://{0}:{1}{2}/api/show?id={3}", settings.CustomDataHost, settings.CustomDataPort, endpointPath, showId);
 
                 var show = this.DataAccess.Query(endpoint);
                 string projectPath = ReadSettings().DefaultProjectFolder;
 
-                var loadedShow = playerImpl.SetShow(show, projectPath, ReadSettings().DeviceIndex, ReadSettings().LayerOffset);
-
-                return loadedShow;
+                return playerImpl.SetShow(show, projectPath, ReadSettings().DeviceIndex, ReadSettings().LayerOffset);
             }
             return null;
         }
@@ -234,10 +232,9 @@ namespace SuperTicker.PlayerClient
             IGraphicSettings settings = ReadSettings();
 
             ErrorLog.Log(ErrorLogType.Debug, "GraphicEngine.Start - loading render engines ...");
-            var temp = this.engines;
-            if (temp != null)
+            if (this.engines != null)
             {
-                foreach (var engine in temp)
+                foreach (var engine in this.engines)
                 {
                     // Only the first engine whose Initialize returns true is used; the rest are
                     // neither initialized nor kept.
@@ -380,17 +377,17 @@ namespace SuperTicker.PlayerClient
 
             // False only on the first pass, so the first query reads the current show and later
             // ones wait on showchange; exceptions are swallowed and the loop retries at once.
-            bool First = false;
+            bool wait = false;
             while (!abortEvent.WaitOne(0))
             {
                 try
                 {
-                    CheckShow(abortEvent, First);
+                    CheckShow(abortEvent, wait);
                 }
                 catch (Exception)
                 {
                 }
-                First = true;
+                wait = true;
             }
         }
 

@@ -41,11 +41,11 @@ namespace SuperTicker.PlayerClient
 			// Candidates are tried in order, so an "_st3.xpf" or ".st3.xpf" variant wins over the
 			// plain path. Replace acts on every ".xpf" occurrence, not only the extension; a path
 			// without ".xpf" yields the same name three times.
-			var defaultExtension = new string[] { projectData.path.Replace(".xpf", "_st3.xpf"), projectData.path.Replace(".xpf", ".st3.xpf"), projectData.path };
+			var candidatePaths = new string[] { projectData.path.Replace(".xpf", "_st3.xpf"), projectData.path.Replace(".xpf", ".st3.xpf"), projectData.path };
 
-			foreach (var extension in defaultExtension) 
+			foreach (var candidatePath in candidatePaths) 
 			{
-				filename = FindProjectFile(extension, basePath);
+				filename = FindProjectFile(candidatePath, basePath);
 				if (string.IsNullOrEmpty(filename)) continue;
 
 				// A file already loaded is shared by path; matching is ordinal and case-sensitive,

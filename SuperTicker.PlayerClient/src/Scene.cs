@@ -20,10 +20,10 @@ namespace SuperTicker.PlayerClient
 
         public bool Setup(IDataProvider dataProvider)
         {
-            var ret = impl.Setup(dataProvider);
+            var isSetUp = impl.Setup(dataProvider);
             AsRunRecord asRun = null;
 
-            if (ret)
+            if (isSetUp)
             {
                 // Only the first PopCount items are scanned; if several carry promo or sponsor,
                 // the last one found wins.
@@ -32,11 +32,11 @@ namespace SuperTicker.PlayerClient
                 for (var i = 0; i < count; i++)
                 {
                     var item = dataProvider.Content[i];
-                    var o = item.data as IDictionary<string, object>;
+                    var itemData = item.data as IDictionary<string, object>;
 
-                    if (o != null)
+                    if (itemData != null)
                     {
-                        if (o.ContainsKey("promo"))
+                        if (itemData.ContainsKey("promo"))
                         {
                             asRun = new AsRunRecord();
 
@@ -46,7 +46,7 @@ namespace SuperTicker.PlayerClient
                             // Sponsor records never set ChannelId, so it stays 0 for them.
                             asRun.ChannelId = (long)item.data.channelId;
                         }
-                        else if (o.ContainsKey("sponsor"))
+                        else if (itemData.ContainsKey("sponsor"))
                         {
                             asRun = new AsRunRecord();
 
@@ -62,7 +62,7 @@ namespace SuperTicker.PlayerClient
             // pending record.
             nextAsRun = asRun;
 
-            return ret;
+            return isSetUp;
         }
 
         public bool SetOnline(int? framebufferIndex, int? layerOffset)
