@@ -16,20 +16,20 @@ namespace SuperTicker.PlayerClient
             if (showData == null || showData.id == null)
                 return null;
 
-            Show ret = new Show(dataAccess)
+            Show show = new Show(dataAccess)
             {
                 Id = showData.id,
                 Name = showData.name,
                 Project = Project.FindOrCreateProject(engine, dataAccess, projectList, showData.project, basePath)
             };
 
-            if (ret.Project == null)
+            if (show.Project == null)
                 return null;
 
-            ret.Rundown = dataAccess.Query(showData.rundown.href);
-            ret.ProjectData = showData.project;
+            show.Rundown = dataAccess.Query(showData.rundown.href);
+            show.ProjectData = showData.project;
 
-            return ret;
+            return show;
             
         }
 
