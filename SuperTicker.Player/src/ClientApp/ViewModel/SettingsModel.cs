@@ -20,14 +20,14 @@ namespace SuperTicker.Player.ClientApp.ViewModel
         /// </summary>
         public SettingsModel(Settings data = null) : base(data ?? Settings.LoadSettings())
         {
-            var subs = new List<SdiInstanceSettingsModel>();
+            var instanceModels = new List<SdiInstanceSettingsModel>();
             foreach (var settings in BackingStore.InstanceSettings)
             {
                 // always create this shortcut if not defined
-                var sc = settings.AutomationCommands.FirstOrDefault(x => x.Command == AutomationCommand.ChangeShow);
-                if (sc == null)
+                var showShortcut = settings.AutomationCommands.FirstOrDefault(x => x.Command == AutomationCommand.ChangeShow);
+                if (showShortcut == null)
                 {
-                    sc = new CommandShortcut
+                    showShortcut = new CommandShortcut
                              {
                                  Command = AutomationCommand.ChangeShow,
                                  GpiDeviceIndex = -1,
@@ -37,15 +37,14 @@ namespace SuperTicker.Player.ClientApp.ViewModel
                              };
                     // The array is replaced rather than appended in place, so the new shortcut
                     // reaches the stored instance before its view model is built.
-                    settings.AutomationCommands = settings.AutomationCommands.AddToArray(sc);
+                    settings.AutomationCommands = settings.AutomationCommands.AddToArray(showShortcut);
                 }
 
-                var sub = new SdiInstanceSettingsModel(settings);
-                subs.Add(sub);
+                instanceModels.Add(new SdiInstanceSettingsModel(settings));
             }
             // Assigning through the property hooks change events on every instance and rebuilds
             // the backing array.
-            InstanceSettings = subs;
+            InstanceSettings = instanceModels;
         }
 
         public void Save()

@@ -182,15 +182,15 @@ namespace SuperTicker.Player.Common.ViewModel
                 // localhost:8080 with the server's endpoint.
                 clientImpl = new GraphicEngine(() =>
                 {
-                    var retVal = new SuperTicker.Player.ClientApp.Model.SdiInstanceSettings(SdiSettings.SdiBackingStore);
-                    if (string.IsNullOrWhiteSpace(retVal.CustomDataHost))
+                    var graphicSettings = new SuperTicker.Player.ClientApp.Model.SdiInstanceSettings(SdiSettings.SdiBackingStore);
+                    if (string.IsNullOrWhiteSpace(graphicSettings.CustomDataHost))
                     {
-                        retVal.CustomDataHost = "localhost";
-                        retVal.CustomDataPort = retVal.ServerSettings.Port;
-                        retVal.CustomDataEndpoint = retVal.ServerSettings.Endpoint;
+                        graphicSettings.CustomDataHost = "localhost";
+                        graphicSettings.CustomDataPort = graphicSettings.ServerSettings.Port;
+                        graphicSettings.CustomDataEndpoint = graphicSettings.ServerSettings.Endpoint;
                     }
 
-                    return retVal;
+                    return graphicSettings;
                 }, instanceIndex);
 
                 clientImpl.OnlineStatusChanged += (s, e) =>
