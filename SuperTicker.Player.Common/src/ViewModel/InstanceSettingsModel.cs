@@ -38,9 +38,9 @@ namespace SuperTicker.Player.Common.ViewModel
             // removing one raises "AutomationCommands".
             AutomationCommands = new ObservableCollection<CommandShortcutModel>(BackingStore.AutomationCommands.Select(x =>
             {
-                var m = new CommandShortcutModel(x);
-                m.PropertyChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
-                return m;
+                var shortcut = new CommandShortcutModel(x);
+                shortcut.PropertyChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
+                return shortcut;
             }));
             AutomationCommands.CollectionChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
         }
@@ -62,9 +62,9 @@ namespace SuperTicker.Player.Common.ViewModel
 
             AutomationCommands = new ObservableCollection<CommandShortcutModel>(BackingStore.AutomationCommands.Select(x =>
             {
-                var m = new CommandShortcutModel(x);
-                m.PropertyChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
-                return m;
+                var shortcut = new CommandShortcutModel(x);
+                shortcut.PropertyChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
+                return shortcut;
             }));
             AutomationCommands.CollectionChanged += (s, e) => NotifyPropertyChanged("AutomationCommands");
         }
