@@ -94,11 +94,11 @@ namespace SuperTicker.PlayerServer.Core
 
             if ( original.AutomationCommands != null )
             {
-                var ac = (
+                var commands = (
                     from c in original.AutomationCommands
                     select c ).ToList();
-                if ( ac != null )
-                    this.AutomationCommands = ac.ToArray();
+                if ( commands != null )
+                    this.AutomationCommands = commands.ToArray();
             }
         }
 

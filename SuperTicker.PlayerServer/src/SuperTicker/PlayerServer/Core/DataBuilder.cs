@@ -176,29 +176,30 @@ namespace SuperTicker.PlayerServer.Core
                 MoveToNextRundown( rundownIt, contentRequest, out consecutiveZeroes );
             }
 
-            int n1 = 0,
-                n2 = 0;
+            int restarts = 0,
+                countAtLastCheck = 0;
 
             var content = new List<dynamic>();
             var assets = new List<string>();
-            InternalContentRequest request1 = null;
-            // Fill until the caller's Count is reached. n1 counts how often the iterator ran off
-            // the end of the rundown and was restarted. n2 holds the content count at the last
-            // check, so a full extra pass that adds nothing ends the loop instead of spinning.
+            InternalContentRequest topicRequest = null;
+            // Fill until the caller's Count is reached. restarts counts how often the iterator ran
+            // off the end of the rundown and was restarted. countAtLastCheck holds the content
+            // count at the last check, so a full extra pass that adds nothing ends the loop
+            // instead of spinning.
             while( content.Count < contentRequest.Count )
             {
                 // The check runs only after more than one restart per rundown entry. When no
                 // rundown rows match, Count is zero, so the loop breaks after the second restart
                 // if nothing was added.
-                if( n1 > rundownEntries.Count )
+                if( restarts > rundownEntries.Count )
                 {
-                    if( n2 == content.Count )
+                    if( countAtLastCheck == content.Count )
                     {
                         break;
                     }
 
-                    n2 = content.Count;
-                    n1 = 0;
+                    countAtLastCheck = content.Count;
+                    restarts = 0;
                 }
 
                 // A null iterator or one past the end wraps to the first entry, so the rundown is
@@ -206,18 +207,18 @@ namespace SuperTicker.PlayerServer.Core
                 if( rundownIt?.Current == null )
                 {
                     rundownIt = FindRundownIterator( rundownEntries );
-                    n1++;
+                    restarts++;
                     continue;
                 }
 
-                request1 = new InternalContentRequest( contentRequest, rundownIt.Current.SubtopicId, contentRequest.Count - content.Count, rundownIt.Current.MaxItems, rundownIt.Current.Shuffle )
+                topicRequest = new InternalContentRequest( contentRequest, rundownIt.Current.SubtopicId, contentRequest.Count - content.Count, rundownIt.Current.MaxItems, rundownIt.Current.Shuffle )
                 {
                     Topic = { Id = rundownIt.Current.Id, Index = rundownIt.Current.Index },
                     AssetList = assets,
                     RundownTopicList = rundownTopics
                 };
 
-                int added = FillContentRequest( request, db, rundownIt.Current, contentRequest, request1, content );
+                int added = FillContentRequest( request, db, rundownIt.Current, contentRequest, topicRequest, content );
 
                 // The topic's start index advances by the number of items it added. A later
                 // request then continues after them, unless a reset below sends it back to the
@@ -232,7 +233,7 @@ namespace SuperTicker.PlayerServer.Core
                 // The entry is done when it gave everything it was asked for, or when it has no
                 // item limit. With no limit, its start index is reset so the next visit begins
                 // from its first item.
-                if( added >= request1.ExpectedLength() ||
+                if( added >= topicRequest.ExpectedLength() ||
                     rundownIt.Current.MaxItems == null )
                 {
                     if( rundownIt.Current.MaxItems == null )
@@ -267,7 +268,7 @@ namespace SuperTicker.PlayerServer.Core
 
             // The current entry and the last internal request's record and subrecord are stored,
             // so the next request can resume from that same position.
-            contentRequest.Result = new RequestResult( new RecordIdentifier( rundownIt.Current.Id, rundownIt.Current.Index ), request1?.Result.Record, request1?.Result.SubRecord, contentRequest.TopicStartIndices, contentRequest.SegmentFilled, contentRequest.ShuffleIgnore )
+            contentRequest.Result = new RequestResult( new RecordIdentifier( rundownIt.Current.Id, rundownIt.Current.Index ), topicRequest?.Result.Record, topicRequest?.Result.SubRecord, contentRequest.TopicStartIndices, contentRequest.SegmentFilled, contentRequest.ShuffleIgnore )
             {
                 Assets = assets
             };

@@ -80,20 +80,20 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override dynamic ProcessSingle(NormeVex.SqlDataTools.DataInstance db, int index, dynamic context, dynamic record, List<string> assetList)
 		{
-			dynamic c = new NormeVex.CustomDynamic();
+			dynamic item = new NormeVex.CustomDynamic();
 			dynamic choice = new NormeVex.CustomDynamic();
-			c.type = "elections";
-			c.choice = choice;
+			item.type = "elections";
+			item.choice = choice;
 			// Any error while building the item is logged and the partly filled item is still
 			// returned, so one bad row does not stop the rest.
 			try
 			{
-				c.id = record.choiceId;
-				c.index = index;
-				c.topic = GetRundownTopics(context);
+				item.id = record.choiceId;
+				item.index = index;
+				item.topic = GetRundownTopics(context);
 				if (HasProperty(record, "groupid"))
 				{
-					c.groupid = record.groupid;
+					item.groupid = record.groupid;
 				}
 				choice.votes = record.choiceVotes;
 				// When no votes are counted yet, or the sum comes back empty, the share is set to
@@ -102,9 +102,9 @@ namespace SuperTicker.PlayerServer.Core
 				{
 					// Share of all votes in the contest, rounded to three places: 1234 of 5000
 					// gives 0.2468, kept as 0.247 and shown as "24.7%".
-					double pc = (double)record.choiceVotes / (double)context.totalVotes;
-					pc = System.Math.Round(pc, 3);
-					choice.percentage = pc;
+					double share = (double)record.choiceVotes / (double)context.totalVotes;
+					share = System.Math.Round(share, 3);
+					choice.percentage = share;
 				}
 				else choice.percentage = 0;
 				// Text is built from the rounded share, so it always has one decimal place, such
@@ -123,10 +123,10 @@ namespace SuperTicker.PlayerServer.Core
 				{
 					// Example: 37 of 120 polls reported gives 0.3083, rounded to 0.308 and shown
 					// as "30.8%".
-					double rat = (double)record.pollsReported / (double)record.pollsTotal;
-					rat = System.Math.Round(rat, 3);
-					choice.polls.percentage = rat;
-					choice.polls.percentagetext = (rat * 100).ToString("N1") + "%";
+					double reportedShare = (double)record.pollsReported / (double)record.pollsTotal;
+					reportedShare = System.Math.Round(reportedShare, 3);
+					choice.polls.percentage = reportedShare;
+					choice.polls.percentagetext = (reportedShare * 100).ToString("N1") + "%";
 				}
 				choice.@event = new { name = record.eventName, nameShort = record.eventShort, date = record.eventDate, notes = record.eventNotes, type = record.eventTypeName };
 				choice.firstname = record.candidateFirst;
@@ -170,7 +170,7 @@ namespace SuperTicker.PlayerServer.Core
 			{
 				BLSoft.ErrorLog.Log("WrapElection", ex);
 			}
-			return c;
+			return item;
 		}
 	}
 }

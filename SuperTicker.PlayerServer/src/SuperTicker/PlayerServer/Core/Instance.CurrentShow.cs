@@ -59,32 +59,32 @@ public partial class Instance : IDisposable
     {
         // Left joins keep the player row even when show, rundown set, project or layout is
         // missing, so those fields come back null instead of dropping the result.
-        var r = db.QuerySingle<dynamic>(@"SELECT S.ID as showId, S.name as showName, R.ID as setId, R.name as rundownName, PR.id as projectId, PR.name as projectName, PR.path as projectPath, L.name as currentLayout FROM player P
+        var row = db.QuerySingle<dynamic>(@"SELECT S.ID as showId, S.name as showName, R.ID as setId, R.name as rundownName, PR.id as projectId, PR.name as projectName, PR.path as projectPath, L.name as currentLayout FROM player P
                         LEFT JOIN `show` S ON S.ID=P.current_theme
                         LEFT JOIN rundown_set R ON R.ID=S.rundown_setID
                         LEFT JOIN project PR ON PR.ID=S.projectID
                         LEFT JOIN project_layout L ON L.ID=P.current_layout
                         WHERE player_name=@playerName", new[] { Tuple.Create("@playerName", (object) Settings.PlayerSettings.Name) }, 0);
         // No player row of this name: there is no current show.
-        if (r == null)
+        if (row == null)
             return null;
 
-        dynamic ret = new CustomDynamic();
-        ret.id = r.showId;
-        ret.name = r.showName;
-        ret.layout = r.currentLayout;
-        ret.rundown = new
+        dynamic show = new CustomDynamic();
+        show.id = row.showId;
+        show.name = row.showName;
+        show.layout = row.currentLayout;
+        show.rundown = new
         {
-            setId = r.setId,
-            rundownName = r.rundownName
+            setId = row.setId,
+            rundownName = row.rundownName
         };
-        ret.project = new
+        show.project = new
         {
-            projectId = r.projectId,
-            projectName = r.projectName,
-            projectPath = r.projectPath
+            projectId = row.projectId,
+            projectName = row.projectName,
+            projectPath = row.projectPath
         };
-        return ret;
+        return show;
     }
 
     /// <summary>

@@ -169,20 +169,13 @@ namespace SuperTicker.PlayerServer.Core
 		{
 			using (DataInstance db = GetDataInstance())
 			{
-				// The show id is boxed into object so that a missing value is passed as null, not
-				// as a default long.
-				object x = null;
-				if (showId != null)
-				{
-					x = showId.Value;
-				}
 				// The show id and code are echoed back as columns so the project JSON can carry
 				// the show it was reached from. A missing project id becomes 0, which is expected
 				// to match no row.
 				return db.QuerySingle(@"SELECT @showId as showId, @showCode as showCode, P.ID as id, P.name as name, P.path as path, P.details as details
                                             FROM project P
                                             WHERE P.ID=@projectId", new[] {
-                                new Tuple<string, object>("@showId", x),
+                                new Tuple<string, object>("@showId", showId),
                                 new Tuple<string, object>("@showCode", showCode),
                                 new Tuple<string, object>("@projectId", id ?? 0),
                             }, 0, WrapProject, new { request });

@@ -22,8 +22,8 @@ namespace SuperTicker.PlayerServer.Core
         /// </summary>
         public Response GetRundown(Request request)
         {
-            var c = 0;
-            long r = 0;
+            var parsedIndex = 0;
+            long parsedId = 0;
             var segment = 0;
             var count = 0;
 
@@ -47,32 +47,32 @@ namespace SuperTicker.PlayerServer.Core
                     // A missing or unparsable count leaves 0, which is raised to 1 when the
                     // request is built, so at least one item is always asked for.
                     Int32.TryParse(request.Query["count"], out count);
-                    var currentRecord = new RecordIdentifier();
-                    if (Int64.TryParse(request.Query["topicId"], out r))
-                        currentRecord.Id = r;
-                    if (Int32.TryParse(request.Query["topicIndex"], out c))
-                        currentRecord.Index = c;
+                    var topic = new RecordIdentifier();
+                    if (Int64.TryParse(request.Query["topicId"], out parsedId))
+                        topic.Id = parsedId;
+                    if (Int32.TryParse(request.Query["topicIndex"], out parsedIndex))
+                        topic.Index = parsedIndex;
 
-                    var recaptState = new RecordIdentifier();
-                    if (Int64.TryParse(request.Query["recordId"], out r))
-                        recaptState.Id = r;
-                    if (Int32.TryParse(request.Query["recordIndex"], out c))
-                        recaptState.Index = c;
+                    var record = new RecordIdentifier();
+                    if (Int64.TryParse(request.Query["recordId"], out parsedId))
+                        record.Id = parsedId;
+                    if (Int32.TryParse(request.Query["recordIndex"], out parsedIndex))
+                        record.Index = parsedIndex;
 
-                    var contentCursor = new RecordIdentifier();
-                    if (Int64.TryParse(request.Query["subrecordId"], out r))
-                        contentCursor.Id = r;
-                    if (Int32.TryParse(request.Query["subrecordIndex"], out c))
-                        contentCursor.Index = c;
+                    var subRecord = new RecordIdentifier();
+                    if (Int64.TryParse(request.Query["subrecordId"], out parsedId))
+                        subRecord.Id = parsedId;
+                    if (Int32.TryParse(request.Query["subrecordIndex"], out parsedIndex))
+                        subRecord.Index = parsedIndex;
 
                     List<uint> ignore = new List<uint>();
                     if (request.Query["ignore"] != null)
                     {
                         // Every item must parse as a uint; an empty or non-numeric entry such as
                         // "3,,5" makes uint.Parse throw.
-                        var s = (request.Query["ignore"].Value as string)?.Split(',');
-                        if (s != null)
-                            ignore = s.Select(uint.Parse).ToList();
+                        var ignoreItems = (request.Query["ignore"].Value as string)?.Split(',');
+                        if (ignoreItems != null)
+                            ignore = ignoreItems.Select(uint.Parse).ToList();
                     }
                     Int32.TryParse(request.Query["segmentFilled"], out segment);
 
@@ -134,15 +134,15 @@ namespace SuperTicker.PlayerServer.Core
                     #region Positions
                     // A position given only by index is clamped to be at least 0; when an id is
                     // present, the index is passed on unchanged.
-                    if (currentRecord.Id == null)
-                        currentRecord.Index = Math.Max(0, currentRecord.Index);
-                    if (recaptState.Id == null)
-                        recaptState.Index = Math.Max(0, recaptState.Index);
-                    if (contentCursor.Id == null)
-                        contentCursor.Index = Math.Max(0, contentCursor.Index);
+                    if (topic.Id == null)
+                        topic.Index = Math.Max(0, topic.Index);
+                    if (record.Id == null)
+                        record.Index = Math.Max(0, record.Index);
+                    if (subRecord.Id == null)
+                        subRecord.Index = Math.Max(0, subRecord.Index);
                     #endregion
 
-                    ContentRequest content = new ContentRequest(id, zone, currentRecord, recaptState, contentCursor, Math.Max(count, 1), filters, timelineStartingIndex, ignore, GetChannelId(dataInstance), Settings.PlayerSettings, segment, shuffleIgnore);
+                    ContentRequest content = new ContentRequest(id, zone, topic, record, subRecord, Math.Max(count, 1), filters, timelineStartingIndex, ignore, GetChannelId(dataInstance), Settings.PlayerSettings, segment, shuffleIgnore);
 
                     return ReturnObjectAsJson(Builder.GetData(request, dataInstance, content));
                 }

@@ -33,10 +33,9 @@ namespace SuperTicker.PlayerServer.Core
         {
             using (var db = GetDataInstance())
             {
-                var obj = db.QuerySingle(
+                return db.QuerySingle(
                     @"SELECT S.name as name, R.ID as setId, R.name as rundown, R.projectID as projectId FROM `show` S, rundown_set R, player PL WHERE PL.player_name=@playerName AND S.ID=PL.current_theme AND R.ID=S.rundown_setID",
                     "@playerName", playerName, postProcessStep: WrapRundown, extraParam: new { request });
-                return obj;
             };
         }
 
@@ -44,12 +43,11 @@ namespace SuperTicker.PlayerServer.Core
         {
             using (var db = GetDataInstance())
             {
-                var obj = db.QuerySingle(
+                return db.QuerySingle(
                     @"SELECT S.name as name, R.ID as setId, R.name as rundown, R.projectID as projectId 
                                             FROM `show` S, rundown_set R 
                                             WHERE R.ID=@setId AND S.rundown_setID=R.ID", 
                                             "@setId", id ?? 0, postProcessStep: WrapRundown, extraParam: new { request });
-                return obj;
             };
         }
 
@@ -143,8 +141,8 @@ namespace SuperTicker.PlayerServer.Core
             // request thread.
             var response = await Task.Run(() =>
              {
-                 var ret = GetShowChange(request, playerName);
-                 return ReturnObjectAsJson(ret);
+                 var showChange = GetShowChange(request, playerName);
+                 return ReturnObjectAsJson(showChange);
              });
             return response;
         }
@@ -201,20 +199,20 @@ namespace SuperTicker.PlayerServer.Core
             // Returns true only when a date in the exclusion line falls on the same calendar day
             // as start. A rule with three or fewer lines, a blank fourth line, or no matching date
             // gives false.
-            var ret = false;
-            var rec = recurrenceRule.Split('\n');
-            if (rec.Length > 3)
+            var isExcluded = false;
+            var ruleLines = recurrenceRule.Split('\n');
+            if (ruleLines.Length > 3)
             {
                 // The exclusions are read only from the fourth line of the rule. The dates follow
                 // the first ':' on that line and are separated by commas.
-                var vExDat = rec[3].Trim();
-                if (!string.IsNullOrWhiteSpace(vExDat))
+                var exclusionLine = ruleLines[3].Trim();
+                if (!string.IsNullOrWhiteSpace(exclusionLine))
                 {
                     // If there is no ':', IndexOf gives -1, so Substring(0) keeps the whole line
                     // and the label is parsed as a date. That entry fails TryParseExact and is
                     // skipped.
-                    var index = vExDat.IndexOf(':');
-                    var list = vExDat.Substring(index + 1).Split(',');
+                    var index = exclusionLine.IndexOf(':');
+                    var list = exclusionLine.Substring(index + 1).Split(',');
 
                     var usCulture = new CultureInfo("en-US");
                     foreach (var dateVal in list)
@@ -232,7 +230,7 @@ namespace SuperTicker.PlayerServer.Core
                                     continue;
                                 }
                                 BLSoft.ErrorLog.Log($@"Excluding calendar date: {date.Date.ToShortDateString()}");
-                                ret = true;
+                                isExcluded = true;
                                 // The first matching date is enough, so the remaining entries are
                                 // not checked.
                                 break;
@@ -245,7 +243,7 @@ namespace SuperTicker.PlayerServer.Core
                     }
                 }
             }
-            return ret;
+            return isExcluded;
         }
 
         #endregion

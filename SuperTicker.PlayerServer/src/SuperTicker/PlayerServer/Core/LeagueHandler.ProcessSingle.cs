@@ -58,47 +58,47 @@ namespace SuperTicker.PlayerServer.Core {
 				league.start = WrapValue(record.gameStart);
 
 				/* convert backing store current clock info (period/time) into something more user friendly */
-				dynamic e = league.BackingStore;
+				dynamic leagueFields = league.BackingStore;
 				// Pregame state carries the start time rather than a status, so the client can
 				// show when the game begins.
 				if (string.Compare(record.gamestate, "Pregame", true) == 0) {
-					e.Add("state", WrapValue(record.gameStart));
+					leagueFields.Add("state", WrapValue(record.gameStart));
 				}
 				else {
 					if (!string.IsNullOrEmpty(record.status)) {
-						e.Add("state", record.status);
+						leagueFields.Add("state", record.status);
 						// Splitting on both '/' and ' ' drops empty pieces, so a status such as
 						// "5:32 / 2nd" gives gametime "5:32" and period "2nd".
-						string[] p = record.status.Split(new[] {'/', ' '}, StringSplitOptions.RemoveEmptyEntries);
+						string[] statusParts = record.status.Split(new[] {'/', ' '}, StringSplitOptions.RemoveEmptyEntries);
 						// A status with no separator is taken as the period by itself, with no
 						// gametime.
-						if (p.Length < 2) e.Add("period", record.status.Trim());
+						if (statusParts.Length < 2) leagueFields.Add("period", record.status.Trim());
 						else {
-							e.Add("gametime", p[0].Trim());
-							e.Add("period", p[1].Trim());
+							leagueFields.Add("gametime", statusParts[0].Trim());
+							leagueFields.Add("period", statusParts[1].Trim());
 						}
 					}
 					else {
 						// With no status text, the raw game state string is shown instead.
-						e.Add("state", record.gamestate);
+						leagueFields.Add("state", record.gamestate);
 					}
 				}
 
 				#region StatusReport
 
 				if (string.Compare(record.gamestate, "Pregame", true) == 0) {
-					e.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(record.pregameReport));
-					e.Add("pregame", true);
+					leagueFields.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(record.pregameReport));
+					leagueFields.Add("pregame", true);
 				}
 				else {
 					if (string.Compare(record.gamestate, "Final", true) == 0) {
 						// A final game with no final report falls back to the in-progress report.
-						e.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(string.IsNullOrEmpty(record.finalReport) ? record.inprogressReport : record.finalReport));
-						e.Add("postgame", true);
+						leagueFields.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(string.IsNullOrEmpty(record.finalReport) ? record.inprogressReport : record.finalReport));
+						leagueFields.Add("postgame", true);
 					}
 					else {
-						e.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(record.inprogressReport));
-						e.Add("ingame", true);
+						leagueFields.Add("report", Nancy.Helpers.HttpUtility.HtmlDecode(record.inprogressReport));
+						leagueFields.Add("ingame", true);
 					}
 				}
 

@@ -65,16 +65,16 @@ namespace SuperTicker.PlayerServer.Core
         /// </summary>
         protected override dynamic ProcessSingle(NormeVex.SqlDataTools.DataInstance db, int index, dynamic context, dynamic record, System.Collections.Generic.List<string> assetList)
         {
-            dynamic pkt = new NormeVex.CustomDynamic();
+            dynamic packet = new NormeVex.CustomDynamic();
             dynamic fullRecord = new NormeVex.CustomDynamic();
             // Initialize results
-            pkt.sponsor = fullRecord;
+            packet.sponsor = fullRecord;
             try
             {
                 // Copy Necessary Fields
-                pkt.type = "sponsor";
-                pkt.id = record.sponsorId;
-                pkt.index = index;
+                packet.type = "sponsor";
+                packet.id = record.sponsorId;
+                packet.index = index;
 
                 /*** Load Media ***/
                 fullRecord.media = GetAssociatedMedia(context.request, db, "sponsor", "ID", record.sponsorId, assetList, null);
@@ -85,7 +85,7 @@ namespace SuperTicker.PlayerServer.Core
                 BLSoft.ErrorLog.Log("WrapSponsor", e);
             }
 
-            return pkt;
+            return packet;
         }
     }
 }
