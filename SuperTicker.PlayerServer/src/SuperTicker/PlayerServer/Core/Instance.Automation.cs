@@ -162,22 +162,22 @@ namespace SuperTicker.PlayerServer.Core
 							if (pattern.Contains("\\#"))
 								pattern = pattern.Replace("\\#", "(.+?)");
 
-							var m = Regex.Match(input, pattern);
+							var match = Regex.Match(input, pattern);
 
-							if (m.Success)
+							if (match.Success)
 							{
 								if (command.Value == AutomationCommand.ChangeShow)
 								{
 									// The show name is taken from any ChangeShow match, even one that is
 									// not the earliest. It can then come from a different command than
 									// foundCommand.
-									showName = m.Groups[1].Value;
+									showName = match.Groups[1].Value;
 								}
 
-								if (m.Index < minIndex)
+								if (match.Index < minIndex)
 								{
 									foundCommand = command.Key;
-									minIndex = m.Index;
+									minIndex = match.Index;
 								}
 							}
 						}
