@@ -28,21 +28,21 @@ namespace SuperTicker.RossClient
             private set;
         }
 
-        public Task StartTask(Action a, CancellationToken cancellationToken)
+        public Task StartTask(Action action, CancellationToken cancellationToken)
         {
-            return Task.Factory.StartNew(a, cancellationToken, TaskCreationOptions.PreferFairness, this);
+            return Task.Factory.StartNew(action, cancellationToken, TaskCreationOptions.PreferFairness, this);
         }
 
-        public Task<T> StartTask<T>(Func<T> f, CancellationToken cancellationToken)
+        public Task<T> StartTask<T>(Func<T> function, CancellationToken cancellationToken)
         {
-            return Task<T>.Factory.StartNew(f, cancellationToken, TaskCreationOptions.PreferFairness, this);
+            return Task<T>.Factory.StartNew(function, cancellationToken, TaskCreationOptions.PreferFairness, this);
         }
 
         /// <summary>
         /// Exceptions are logged rather than thrown, and cancellation just stops the wait, so
         /// callers cannot tell that the action failed.
         /// </summary>
-        public void RunTask(Action a, CancellationToken cancellationToken)
+        public void RunTask(Action action, CancellationToken cancellationToken)
         {
             try
             {
@@ -50,21 +50,21 @@ namespace SuperTicker.RossClient
                 // this scheduler.
                 if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA) //Do not perform a thread transfer if alread on the STA thread
                 {
-                    a();
+                    action();
                 }
                 else
                 {
-                    var t = StartTask(a, cancellationToken);
+                    var task = StartTask(action, cancellationToken);
                     try
                     {
-                        t.Wait(cancellationToken);
+                        task.Wait(cancellationToken);
                     }
                     catch (OperationCanceledException)
                     {
                     }
-                    if (t.Exception != null)
+                    if (task.Exception != null)
                     {
-                        ErrorLog.Log("Task Exception", t.Exception);
+                        ErrorLog.Log("Task Exception", task.Exception);
                     }
                 }
             }
@@ -75,17 +75,17 @@ namespace SuperTicker.RossClient
         }
 
         /// <summary>
-        /// Returns default(T) when the wait is cancelled; an exception from f comes back out of
-        /// task.Result as an AggregateException.
+        /// Returns default(T) when the wait is cancelled; an exception from function comes back out
+        /// of task.Result as an AggregateException.
         /// </summary>
-        public T RunTask<T>(Func<T> f, CancellationToken cancellationToken)
+        public T RunTask<T>(Func<T> function, CancellationToken cancellationToken)
         {
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA) //Do not perform a thread transfer if alread on the STA thread
             {
-                return f();
+                return function();
             }
 
-            var task = StartTask(f, cancellationToken);
+            var task = StartTask(function, cancellationToken);
             try
             {
                 task.Wait(cancellationToken);
