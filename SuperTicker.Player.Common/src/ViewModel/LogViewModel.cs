@@ -13,9 +13,9 @@ namespace SuperTicker.Player.Common.ViewModel
     public class LogViewModel : ModelBase
     {
         private ErrorLogType _LogSetting;
-        public LogViewModel(ErrorLogType settings)
+        public LogViewModel(ErrorLogType logFilter)
         {
-            LogSetting = settings;
+            LogSetting = logFilter;
             // The filter passed in is applied at once, so logging matches the view before any
             // toggle is touched.
             ErrorLog.SetLogFilter(LogSetting);
@@ -23,22 +23,22 @@ namespace SuperTicker.Player.Common.ViewModel
             {
                 // The file is opened only if it exists, so with no log written yet the command
                 // does nothing.
-                var log = System.IO.Path.Combine(ErrorLog.LogFolder, ErrorLog.CurrentLogFileName);
-                if(System.IO.File.Exists(log))
+                var logFile = System.IO.Path.Combine(ErrorLog.LogFolder, ErrorLog.CurrentLogFileName);
+                if(System.IO.File.Exists(logFile))
                 {
                     // Process.Start on a file path opens it with the program the shell links to
                     // its type.
-                    System.Diagnostics.Process.Start(log);
+                    System.Diagnostics.Process.Start(logFile);
                 }
 
             }, false);
 
             OpenLogFolderCommand = new DelegateCommand(x =>
             {
-                var log = ErrorLog.LogFolder;
-                if (System.IO.Directory.Exists(log))
+                var logFolder = ErrorLog.LogFolder;
+                if (System.IO.Directory.Exists(logFolder))
                 {
-                    System.Diagnostics.Process.Start(log);
+                    System.Diagnostics.Process.Start(logFolder);
                 }
 
             }, false);

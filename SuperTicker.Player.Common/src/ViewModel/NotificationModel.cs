@@ -98,11 +98,11 @@ namespace SuperTicker.Player.Common.ViewModel
         /// <param name="text">The item text</param>
         /// <param name="fn">A task to run when the menu item is clicked. Use null to ignore.</param>
         /// <returns>The newly created menu item</returns>
-        public MenuItem Add(MenuItem parent, int index, string text, Action fn = null)
+        public MenuItem Add(MenuItem parent, int index, string text, Action action = null)
         {
             // The handler checks fn each time it is clicked, so a null fn gives an item that does
             // nothing.
-            MenuItem item = new MenuItem(text, (s, e) => { if (fn != null) fn(); });
+            MenuItem item = new MenuItem(text, (s, e) => { if (action != null) action(); });
             // The index is passed straight to the menu collection, so an index past the current
             // count is rejected there. ItemCount gives the size of the root menu.
             if (parent != null) parent.MenuItems.Add(index, item);
@@ -116,9 +116,9 @@ namespace SuperTicker.Player.Common.ViewModel
         /// <param name="text">The item text</param>
         /// <param name="fn">A task to run when the menu item is clicked. Use null to ignore.</param>
         /// <returns>The newly created menu item</returns>
-        public MenuItem Add(MenuItem parent, string text, Action fn = null)
+        public MenuItem Add(MenuItem parent, string text, Action action = null)
         {
-            MenuItem item = new MenuItem(text, (s, e) => { if (fn != null) fn(); });
+            MenuItem item = new MenuItem(text, (s, e) => { if (action != null) action(); });
             if (parent != null) parent.MenuItems.Add(item);
             else NotifyIcon.ContextMenu.MenuItems.Add(item);
             return item;
