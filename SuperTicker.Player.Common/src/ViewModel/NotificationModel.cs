@@ -96,11 +96,11 @@ namespace SuperTicker.Player.Common.ViewModel
         /// <param name="parent">Menu item parent. Use null to add to root menu.</param>
         /// <param name="index">Zero based index where the item should be added</param>
         /// <param name="text">The item text</param>
-        /// <param name="fn">A task to run when the menu item is clicked. Use null to ignore.</param>
+        /// <param name="action">A task to run when the menu item is clicked. Use null to ignore.</param>
         /// <returns>The newly created menu item</returns>
         public MenuItem Add(MenuItem parent, int index, string text, Action action = null)
         {
-            // The handler checks fn each time it is clicked, so a null fn gives an item that does
+            // The handler checks action each time it is clicked, so a null action gives an item that does
             // nothing.
             MenuItem item = new MenuItem(text, (s, e) => { if (action != null) action(); });
             // The index is passed straight to the menu collection, so an index past the current
@@ -114,7 +114,7 @@ namespace SuperTicker.Player.Common.ViewModel
         /// </summary>
         /// <param name="parent">Menu item parent. Use null to add to root menu.</param>
         /// <param name="text">The item text</param>
-        /// <param name="fn">A task to run when the menu item is clicked. Use null to ignore.</param>
+        /// <param name="action">A task to run when the menu item is clicked. Use null to ignore.</param>
         /// <returns>The newly created menu item</returns>
         public MenuItem Add(MenuItem parent, string text, Action action = null)
         {
