@@ -100,8 +100,8 @@ namespace SuperTicker.Player.Common.ViewModel
         /// <returns>The newly created menu item</returns>
         public MenuItem Add(MenuItem parent, int index, string text, Action action = null)
         {
-            // The handler checks action each time it is clicked, so a null action gives an item that does
-            // nothing.
+            // The handler checks action each time it is clicked, so a null action gives an item that
+            // does nothing.
             MenuItem item = new MenuItem(text, (s, e) => { if (action != null) action(); });
             // The index is passed straight to the menu collection, so an index past the current
             // count is rejected there. ItemCount gives the size of the root menu.
