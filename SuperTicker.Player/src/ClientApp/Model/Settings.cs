@@ -13,7 +13,7 @@ namespace SuperTicker.Player.ClientApp.Model
         public Settings()
         {
             // Default log setting, written as the "log" attribute.
-            LogSetting = 43L;
+            LogSetting = (long)(ErrorLogType.Error | ErrorLogType.Warning | ErrorLogType.Debug | ErrorLogType.Exception);
             InstanceSettings = new SdiInstanceSettings[0];
         }
 
@@ -38,19 +38,19 @@ namespace SuperTicker.Player.ClientApp.Model
             return SettingsManager<Settings>.SaveSettings(settings, Filename);
         }
 
-        public static void ReadSettings(Action<Settings> a)
+        public static void ReadSettings(Action<Settings> read)
         {
             var settings = LoadSettings();
-            a(settings);
+            read(settings);
         }
 
         /// <summary>
         /// Load, change and save in one step; returning false from the delegate skips the write.
         /// </summary>
-        public static void UpdateSettings(Func<Settings, bool> f)
+        public static void UpdateSettings(Func<Settings, bool> update)
         {
             var settings = LoadSettings();
-            if (f(settings))
+            if (update(settings))
             {
                 SaveSettings(settings);
             }
