@@ -27,7 +27,7 @@ namespace Ace.GraphicSDK
             // Null or empty gives opaque black; any other text that ColorConverter cannot parse
             // throws rather than falling back to black.
             if (string.IsNullOrEmpty(color))
-                return Color.FromArgb(255, 0, 0, 0);
+                return Colors.Black;
 
             return (Color)ColorConverter.ConvertFromString(color);
         }
