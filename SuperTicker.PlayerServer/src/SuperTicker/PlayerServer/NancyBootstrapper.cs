@@ -63,8 +63,8 @@ namespace SuperTicker.PlayerServer
                     }
 
                     var mime = Nancy.MimeTypes.GetMimeType(path);
-                    var di = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
-                    var localPath = Path.Combine(di.FullName, path.TrimStart(new char[] { '/' }).Replace('/', '\\'));
+                    var installFolder = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
+                    var localPath = Path.Combine(installFolder.FullName, path.TrimStart(new char[] { '/' }).Replace('/', '\\'));
 
                     ErrorLog.Log(ErrorLogType.ExtraDebugging, string.Format("Mapped resource: {0}", localPath));
 
@@ -81,9 +81,9 @@ namespace SuperTicker.PlayerServer
                     }
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                ErrorLog.Log("ScriptFolder", ee);
+                ErrorLog.Log("ScriptFolder", ex);
             }
 
             // Returning null lets Nancy try the next static content convention or a module route.
@@ -181,13 +181,13 @@ namespace SuperTicker.PlayerServer
                 var ext = Path.GetExtension(localPath);
                 var mime = Nancy.MimeTypes.GetMimeType(localPath);
 
-                var sr = new StreamResponse(
+                var response = new StreamResponse(
                     () => new FileStream(localPath, FileMode.Open, FileAccess.Read),
                     mime);
 
                 // Images and videos are both sent as attachments named from the local path, with
                 // the MIME type taken from its extension.
-                return sr.AsAttachment(localPath, null);
+                return response.AsAttachment(localPath, null);
             }
             else
             {
