@@ -121,15 +121,15 @@ namespace SuperTicker.PlayerServer.Core
             // parenthesis, it is rewritten instead of adding a second LIMIT. Example: LIMIT 10, 50
             // with start 5 and queryLength 20 becomes LIMIT 15, 20.
             var limitPattern = new Regex(@"LIMIT (\d+), (\d+)[^\)]*$");
-            var m = limitPattern.Match(command.ToString());
-            var any = false;
+            var limitMatch = limitPattern.Match(command.ToString());
+            var hasLimit = false;
 
             //start could be non zero
-            if (m.Success)
+            if (limitMatch.Success)
             {
-                any = true;
-                var realStart = Convert.ToInt32(m.Groups[1].Value);
-                var realLength = Convert.ToInt32(m.Groups[2].Value);
+                hasLimit = true;
+                var realStart = Convert.ToInt32(limitMatch.Groups[1].Value);
+                var realLength = Convert.ToInt32(limitMatch.Groups[2].Value);
 
                 var newStart = realStart + start;
                 // The new length never exceeds what is left of the handler's own window after
@@ -145,13 +145,13 @@ namespace SuperTicker.PlayerServer.Core
             {
                 //start must be zero, or NA for order by rand()
                 var limitStartPattern = new Regex(@"LIMIT (\d+)[^\)]*$");
-                m = limitStartPattern.Match(command.ToString());
+                limitMatch = limitStartPattern.Match(command.ToString());
 
-                if (m.Success)
+                if (limitMatch.Success)
                 {
-                    any = true;
+                    hasLimit = true;
 
-                    var existingLength = Convert.ToInt32(m.Groups[1].Value);
+                    var existingLength = Convert.ToInt32(limitMatch.Groups[1].Value);
 
                     var newStart = start;
                     // A single-number LIMIT is a row count, so it becomes "LIMIT start, min(count
@@ -170,7 +170,7 @@ namespace SuperTicker.PlayerServer.Core
             var hasLimitInject = command.ToString().Contains("@injectLimit");
 
             //replace @limit tag
-            if (!hasLimitInject && !any)
+            if (!hasLimitInject && !hasLimit)
             {
                 command.AppendLine(injectLimit);
             }
