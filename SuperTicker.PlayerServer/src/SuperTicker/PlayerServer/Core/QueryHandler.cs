@@ -67,23 +67,23 @@ namespace SuperTicker.PlayerServer.Core
 				QueryNames.Add(contentRequest.SubtopicId, queryData.queryName);
 			else QueryNames[contentRequest.SubtopicId] = queryData.queryName;
 
-			var str = queryData.command as string;
+			var queryText = queryData.command as string;
 
-			if( str == null )
+			if( queryText == null )
 				return null;
 
 			// Counting is added only when the text lacks the keyword anywhere, in any case, so a
 			// query already asking for it is never changed twice.
-			if( str.IndexOf("SQL_CALC_FOUND_ROWS", StringComparison.OrdinalIgnoreCase) < 0 )
+			if( queryText.IndexOf("SQL_CALC_FOUND_ROWS", StringComparison.OrdinalIgnoreCase) < 0 )
 			{
 				// Only the first SELECT gets the keyword; with a subquery or a leading comment
 				// holding SELECT, that first match is the one changed.
-				int selectIndex = str.IndexOf("SELECT", StringComparison.OrdinalIgnoreCase);
+				int selectIndex = queryText.IndexOf("SELECT", StringComparison.OrdinalIgnoreCase);
 				if( selectIndex >= 0 )
-					str = str.Insert( selectIndex + "SELECT".Length, " SQL_CALC_FOUND_ROWS" );
+					queryText = queryText.Insert( selectIndex + "SELECT".Length, " SQL_CALC_FOUND_ROWS" );
 			}
 
-			return str;
+			return queryText;
 		}
 
 		protected override Tuple<string, object>[] GetParameters(InternalContentRequest contentRequest)
