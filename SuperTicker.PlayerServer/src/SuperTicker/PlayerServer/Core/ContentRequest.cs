@@ -188,35 +188,30 @@ namespace SuperTicker.PlayerServer.Core
             }
             // Positions, start indices, segment fill and shuffle exclusions come from Result.
             // Count, Maximums and Ignore come from this request.
-            var dict = GetRequest(SetId, Zone, Result.Topic, Result.Record, Result.SubRecord, Count, Maximums, Result.TopicStartIndices, Ignore, Result.SegmentFilled, Result.ShuffleIgnore);
-            dict.next = string.Format("{0}/api/rundown?set={1}&zone={2}&count={3}", Instance.GetBaseUrl(request), SetId, HttpUtility.UrlEncode(Zone), Count);
-
-            string nextVal = null;
+            var locator = GetRequest(SetId, Zone, Result.Topic, Result.Record, Result.SubRecord, Count, Maximums, Result.TopicStartIndices, Ignore, Result.SegmentFilled, Result.ShuffleIgnore);
+            locator.next = string.Format("{0}/api/rundown?set={1}&zone={2}&count={3}", Instance.GetBaseUrl(request), SetId, HttpUtility.UrlEncode(Zone), Count);
 
             #region Topic Retrieval
             if (Result.Topic.Id != null)
             {
-                nextVal = string.Format("&topicId={0}", Result.Topic.Id);
-                dict.next += nextVal;
+                locator.next += string.Format("&topicId={0}", Result.Topic.Id);
             }
             if (Result.Topic.Index >= 0)
             {
-                nextVal = string.Format("&topicIndex={0}", Result.Topic.Index);
-                dict.next += nextVal;
+                locator.next += string.Format("&topicIndex={0}", Result.Topic.Index);
             }
 
             #endregion
 
-            var triggeredGeneric = false;
+            var subRecordIndexWritten = false;
             #region subrecord retrieval
 
             if (Result.SubRecord.Index >= 0)
             {
                 // The next link asks for the following sub-record. For example, SubRecord.Index 2
                 // becomes subrecordIndex=3.
-                nextVal = string.Format("&subrecordIndex={0}", Result.SubRecord.Index + 1);
-                dict.next += nextVal;
-                triggeredGeneric = true;
+                locator.next += string.Format("&subrecordIndex={0}", Result.SubRecord.Index + 1);
+                subRecordIndexWritten = true;
             }
 
             #endregion
@@ -224,16 +219,14 @@ namespace SuperTicker.PlayerServer.Core
             #region Record retrieval
             if (Result.Record.Id != null)
             {
-                nextVal = string.Format("&recordId={0}", Result.Record.Id);
-                dict.next += nextVal;
+                locator.next += string.Format("&recordId={0}", Result.Record.Id);
             }
             if (Result.Record.Index >= 0)
             {
                 // The record index moves forward only when no sub-record index was written. Record
                 // 3 with sub-record 2 gives recordIndex=3 and subrecordIndex=3. Record 3 alone
                 // gives recordIndex=4.
-                nextVal = string.Format("&recordIndex={0}", Result.Record.Index + (triggeredGeneric? 0 : 1));
-                dict.next += nextVal;
+                locator.next += string.Format("&recordIndex={0}", Result.Record.Index + (subRecordIndexWritten? 0 : 1));
             }
             #endregion
 
@@ -243,8 +236,7 @@ namespace SuperTicker.PlayerServer.Core
                 {
                     // Each topic's start index gets its own parameter named after the topic ID,
                     // for example "&topicStartIndex12=5".
-                    nextVal = string.Format("&topicStartIndex{0}={1}", pair.Key, pair.Value);
-                    dict.next += nextVal;
+                    locator.next += string.Format("&topicStartIndex{0}={1}", pair.Key, pair.Value);
                 }
             }
 
@@ -259,8 +251,7 @@ namespace SuperTicker.PlayerServer.Core
                 {
                     foreach (var pair in max)
                     {
-                        nextVal = string.Format("&{0}={1}", pair.Key, pair.Value);
-                        dict.next += nextVal;
+                        locator.next += string.Format("&{0}={1}", pair.Key, pair.Value);
                     }
                 }
             }
@@ -268,47 +259,43 @@ namespace SuperTicker.PlayerServer.Core
             // "&ignore=4,9".
             if (Ignore.Count > 0)
             {
-                nextVal = string.Format("&ignore={0}", string.Join(",", Ignore));
-                dict.next += nextVal;
+                locator.next += string.Format("&ignore={0}", string.Join(",", Ignore));
             }
 
             if (SegmentFilled > 0)
             {
-                nextVal = string.Format("&segmentFilled={0}", SegmentFilled);
-                dict.next += nextVal;
+                locator.next += string.Format("&segmentFilled={0}", SegmentFilled);
             }
 
             if (ShuffleIgnore != null && ShuffleIgnore.Any())
             {
                 foreach (var ignoreSet in ShuffleIgnore)
                 {
-                    var vals = ignoreSet.Value;
+                    var ignoredIds = ignoreSet.Value;
                     // Topics with an empty exclusion list are left out of the link.
-                    if (!vals.Any())
+                    if (!ignoredIds.Any())
                     {
                         continue;
                     }
                     // The link's shuffle lists come from this request's ShuffleIgnore, not from
                     // Result's. For example, {5:[1,2]} becomes "&shuffleIgnore5=[1, 2]". The
                     // brackets and the ", " separator are appended without URL encoding.
-                    nextVal = string.Format("&shuffleIgnore{0}=[", ignoreSet.Key);
-                    dict.next += nextVal;
+                    locator.next += string.Format("&shuffleIgnore{0}=[", ignoreSet.Key);
 
-                    for (int i = 0; i < vals.Count; i++)
+                    for (int i = 0; i < ignoredIds.Count; i++)
                     {
-                        var val = vals[i];
-                        dict.next += val;
-                        if (i != vals.Count -1)
+                        locator.next += ignoredIds[i];
+                        if (i != ignoredIds.Count -1)
                         {
-                            dict.next += ", ";
+                            locator.next += ", ";
                         }
                     }
 
-                    dict.next += "]";
+                    locator.next += "]";
                 }
             }
             
-            return dict;
+            return locator;
         }
     }
 }
