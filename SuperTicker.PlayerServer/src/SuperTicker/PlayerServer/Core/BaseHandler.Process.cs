@@ -12,12 +12,12 @@ namespace SuperTicker.PlayerServer.Core
         /// </summary>
         protected IEnumerable<object> Process(DataInstance db, MySqlDataReader reader, int offset, dynamic context)
         {
-            var assetList = new List<object>();
+            var records = new List<object>();
 
             while (reader.Read())
             {
-                dynamic backing = new NormeVex.CustomDynamic();
-                var source = (IDictionary<string, object>)backing.BackingStore;
+                dynamic record = new NormeVex.CustomDynamic();
+                var fields = (IDictionary<string, object>)record.BackingStore;
 
                 for (int loop = 0; loop < reader.FieldCount; loop++)
                 {
@@ -26,10 +26,10 @@ namespace SuperTicker.PlayerServer.Core
 
                     // Database nulls are stored as null rather than DBNull, so callers can test
                     // them with a plain null check.
-                    source.Add(name, reader.IsDBNull(loop) ? null : value);
+                    fields.Add(name, reader.IsDBNull(loop) ? null : value);
                 }
 
-                assetList.Add(backing);
+                records.Add(record);
             }
 
             // The reader must be closed before the count query runs on the same connection.
@@ -49,7 +49,7 @@ namespace SuperTicker.PlayerServer.Core
                 resultTotal = (long)db.QueryValue("SELECT FOUND_ROWS()", null, null);
             }
 
-            List<object> result = ProcessResultSet(db, offset + 1, context, assetList, context.assetList, resultTotal);
+            List<object> result = ProcessResultSet(db, offset + 1, context, records, context.assetList, resultTotal);
 
             // A non-null result from ProcessResultSet replaces the per-record handling below, so
             // those records get no indextotal or first/last flags from here.
@@ -60,10 +60,10 @@ namespace SuperTicker.PlayerServer.Core
 
             result = new List<object>();
 
-            for (int loop = 0; loop < assetList.Count; loop++)
+            for (int loop = 0; loop < records.Count; loop++)
             {
-                dynamic asset = ProcessSingle(db, offset + loop + 1, context, assetList[loop], context.assetList);
-                IDictionary<string, object> item = asset as IDictionary<string, object>;
+                dynamic processed = ProcessSingle(db, offset + loop + 1, context, records[loop], context.assetList);
+                IDictionary<string, object> item = processed as IDictionary<string, object>;
                 if (item != null)
                 {
                     item["indextotal"] = resultTotal;
@@ -91,12 +91,12 @@ namespace SuperTicker.PlayerServer.Core
                         {
                             // Without a page limit, the flags come from the record's own index
                             // compared with 1 and with the total.
-                            if (1 == asset.index)
+                            if (1 == processed.index)
                             {
                                 item["firstitem"] = true;
                             }
 
-                            if (resultTotal == asset.index)
+                            if (resultTotal == processed.index)
                             {
                                 item["lastitem"] = true;
                             }
@@ -104,7 +104,7 @@ namespace SuperTicker.PlayerServer.Core
                     }
                 }
 
-                result.Add(asset);
+                result.Add(processed);
             }
 
             return result;
