@@ -42,15 +42,15 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected dynamic GetMedia(Nancy.Request request, DataInstance db, long? mediaId, long setId, string clientPathAlternate, List<string> assetList)
 		{
-			dynamic ret = GetMedia(request, db, mediaId, null);
+			dynamic media = GetMedia(request, db, mediaId, null);
 			string projectPath = GetProjectPathFromRundown(db, setId);
 			// With no media record but an alternate given, build a record from the alternate
 			// alone. With neither, the result stays null and no asset is added.
-			if(ret == null && clientPathAlternate != null)
+			if(media == null && clientPathAlternate != null)
 			{
-				ret = new CustomDynamic();
-				ret.path = string.Format(GetClientPathFormat(request, projectPath), clientPathAlternate);
-				ret.local = clientPathAlternate;
+				media = new CustomDynamic();
+				media.path = string.Format(GetClientPathFormat(request, projectPath), clientPathAlternate);
+				media.local = clientPathAlternate;
 			}
 			else if(clientPathAlternate != null)
 			{
@@ -58,14 +58,14 @@ namespace SuperTicker.PlayerServer.Core
 				// replace the resolved path. The local name is set either way.
 				if(File.Exists(Path.Combine(InstanceData.ProjectFolder, projectPath, clientPathAlternate)))
 				{
-					ret.path = string.Format(GetClientPathFormat(request, projectPath), clientPathAlternate);
+					media.path = string.Format(GetClientPathFormat(request, projectPath), clientPathAlternate);
 				}
-				ret.local = clientPathAlternate;
+				media.local = clientPathAlternate;
 			}
 
-			if(ret?.path != null)
-				assetList.Add(ret.path);
-			return ret;
+			if(media?.path != null)
+				assetList.Add(media.path);
+			return media;
 		}
 	}
 }

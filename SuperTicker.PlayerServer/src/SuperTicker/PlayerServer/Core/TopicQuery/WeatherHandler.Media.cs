@@ -21,15 +21,15 @@ namespace SuperTicker.PlayerServer.Core.TopicQuery
         /// </summary>
         private object GetWeatherMedia(Request request, long id, string type, string projectPath, string filename)
         {
-            dynamic ret = new CustomDynamic();
-            ret.id = id;
-            ret.type = type;
+            dynamic media = new CustomDynamic();
+            media.id = id;
+            media.type = type;
             // The file name fills the {0} slot of the per-request path format; a format without
             // that slot yields a path that omits the file name.
-            ret.path = string.Format(GetClientPathFormat(request, projectPath), filename);
-            ret.local = filename;
+            media.path = string.Format(GetClientPathFormat(request, projectPath), filename);
+            media.local = filename;
 
-            return ret;
+            return media;
         }
     }
 }
