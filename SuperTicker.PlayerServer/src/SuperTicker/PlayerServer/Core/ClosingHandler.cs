@@ -82,24 +82,24 @@ namespace SuperTicker.PlayerServer.Core
 		/// <returns>A data object.</returns>
 		protected override object ProcessSingle(NormeVex.SqlDataTools.DataInstance db, int index, dynamic context, dynamic record, List<string> assetList)
 		{
-			dynamic row = new CustomDynamic();
+			dynamic details = new CustomDynamic();
 			dynamic closing = new CustomDynamic();
 
 			// The shape here is the on-air entry. The closing's display fields sit in a nested
 			// object, so the outer object carries only routing data: type, topic, id and position.
 			closing.type = "closings";
-			closing.closing = row;
+			closing.closing = details;
 			closing.topic = GetRundownTopics(context);
 			closing.id = record.ID;
 			// Index is the row's position as handed in by the caller, not the database ID.
 			closing.index = index;
 
-			row.name = record.name;
+			details.name = record.name;
 
 			// Both values come from LEFT JOINs, so they may be null when the institution has no
 			// matching status or type row.
-			row.type = record.institutionType;
-			row.status = record.status;
+			details.type = record.institutionType;
+			details.status = record.status;
 
 			return closing;
 		}

@@ -45,9 +45,9 @@ namespace SuperTicker.PlayerServer.Core
 
 		protected override Tuple<string, object>[] GetTopicBroadcastNameParameters(long subtopicId)
 		{
-			List<Tuple<string, object>> p = new List<Tuple<string, object>>();
-			p.Add(new Tuple<string, object>("@subtopicId", subtopicId));
-			return p.ToArray();
+			List<Tuple<string, object>> parameters = new List<Tuple<string, object>>();
+			parameters.Add(new Tuple<string, object>("@subtopicId", subtopicId));
+			return parameters.ToArray();
 		}
 
 		protected override string GetOrderBy()
@@ -61,7 +61,7 @@ namespace SuperTicker.PlayerServer.Core
 		{
 			// The story is returned only when output is set, onairstart is null or already past,
 			// and expires is null or not yet reached, so undated stories stay on air indefinitely.
-			string cmd = $@"SELECT SQL_CALC_FOUND_ROWS {S}.ID as storyId, {S}.storyText as storyText, {S}.header as header, T.broadcastName as subtopic, T.isAlert as isAlert, A.broadcastName as alertName, A.code as alertCode
+			return $@"SELECT SQL_CALC_FOUND_ROWS {S}.ID as storyId, {S}.storyText as storyText, {S}.header as header, T.broadcastName as subtopic, T.isAlert as isAlert, A.broadcastName as alertName, A.code as alertCode
 										FROM story {S}
 										LEFT JOIN story_alert_type A ON A.ID={S}.alertID
 										INNER JOIN story_topic T ON T.ID=@subtopicId
@@ -69,30 +69,29 @@ namespace SuperTicker.PlayerServer.Core
 										AND {S}.topicID=@subtopicId
 										AND ({S}.onairstart IS NULL OR {S}.onairstart <= now())
 										AND ({S}.expires IS NULL OR {S}.expires>=now())";
-			return cmd;
 		}
 
 		
 		protected override Tuple<string, object>[] GetParameters(InternalContentRequest contentRequest)
 		{
-			List<Tuple<string, object>> p = new List<Tuple<string, object>>();
-			p.Add(new Tuple<string, object>("@subtopicId", contentRequest.SubtopicId));
-			return p.ToArray();
+			List<Tuple<string, object>> parameters = new List<Tuple<string, object>>();
+			parameters.Add(new Tuple<string, object>("@subtopicId", contentRequest.SubtopicId));
+			return parameters.ToArray();
 		}
 
 		protected override object ProcessSingle(DataInstance db, int index, dynamic context, dynamic record, List<string> assetList)
 		{
-			dynamic obj = new CustomDynamic();
+			dynamic item = new CustomDynamic();
 			dynamic content = new CustomDynamic();
-			obj.story = content;
+			item.story = content;
 			// A failure while filling the record is logged and the partly filled object is still
 			// returned, so one bad story does not abort the whole batch.
 			try
 			{
-				obj.type = "story";
-				obj.id = record.storyId;
-				obj.index = index;
-				obj.topic = GetRundownTopics(context);
+				item.type = "story";
+				item.id = record.storyId;
+				item.index = index;
+				item.topic = GetRundownTopics(context);
 
 				content.header = record.header;
 				// No summary column is selected, so the header doubles as the summary.
@@ -111,7 +110,7 @@ namespace SuperTicker.PlayerServer.Core
 			}
 
 
-			return obj;
+			return item;
 		}
 	}
 }
