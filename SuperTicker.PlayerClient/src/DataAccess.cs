@@ -52,7 +52,7 @@ namespace SuperTicker.PlayerClient
 
             // The contents are sent as indented JSON text in UTF-8; an empty body skips writing
             // the request stream and the POST method.
-            dynamic body = JsonConvert.SerializeObject(contents, Newtonsoft.Json.Formatting.Indented);
+            string body = JsonConvert.SerializeObject(contents, Newtonsoft.Json.Formatting.Indented);
             return AbsolutePost(url, body);
         }
 
@@ -70,7 +70,7 @@ namespace SuperTicker.PlayerClient
                     else if (contentType == "application/octet-stream" || contentType.StartsWith("image/") || contentType.StartsWith("video/"))
                         return ReadBinaryResponse(response);
                     else if (contentType == "text/plain")
-                        return ReadResponse(response).ToString();
+                        return ReadResponse(response);
                     else if (contentType == "text/html")
                         return null;
                 }
